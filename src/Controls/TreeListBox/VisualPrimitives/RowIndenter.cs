@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.VisualPrimitives
+{
+    /// <summary>
+    /// Control with no logic of its own. Its look comes entirely from its default style.
+    /// </summary>
+    public class RowIndenter : Control
+    {
+        static RowIndenter()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(RowIndenter), new FrameworkPropertyMetadata(typeof(RowIndenter)));
+        }
+    }
+}

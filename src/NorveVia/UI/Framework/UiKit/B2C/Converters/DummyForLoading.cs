@@ -1,0 +1,16 @@
+using NorveVia.Kis.UI.Visuals.Converters;
+
+namespace NorveVia.UI.Framework.UiKit.B2C.Converters
+{
+    /// <summary>
+    /// Трюк для корректной загрузки целевой сборки (вообще, страдания по batch сборке)
+    /// </summary>
+    public sealed class DummyForLoading
+    {
+        public DummyForLoading()
+        {
+            // Constructing this converter makes its assembly load; the local itself is never read.
+            var lm = new TagsToPromoStringConverter();
+        }
+    }
+}
