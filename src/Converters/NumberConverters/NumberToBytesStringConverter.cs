@@ -67,10 +67,6 @@ public class NumberToBytesStringConverter : ValueConverterMarkupExtension<Number
         };
     }
 
-    /// <summary>
-    /// If ConversionType is NumberAndUnits, neither branch below matches and the result is an empty
-    /// string.
-    /// </summary>
     public string Convert(ulong fileSize)
     {
         NumberOfBytesConversionUnit conversionUnit = ConversionUnit;
@@ -81,13 +77,13 @@ public class NumberToBytesStringConverter : ValueConverterMarkupExtension<Number
 
         string formattedSize = string.Empty;
 
-        if ((ConversionType == NumberOfBytesConversionType.All) ||
+        if ((ConversionType == NumberOfBytesConversionType.NumberAndUnits) ||
             (ConversionType == NumberOfBytesConversionType.NumberOnly))
         {
             AppendNumber(ref formattedSize, PresentSizeInUnits(fileSize, conversionUnit), conversionUnit);
         }
 
-        if ((ConversionType == NumberOfBytesConversionType.All) ||
+        if ((ConversionType == NumberOfBytesConversionType.NumberAndUnits) ||
             (ConversionType == NumberOfBytesConversionType.UnitsOnly))
         {
             AppendUnits(ref formattedSize, conversionUnit);

@@ -5,7 +5,7 @@ using NorveVia.UI.Framework.UiKit.Interactivity.Core;
 
 namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.EventTriggers
 {
-    public abstract class CommandTrigger : EventTrigger
+    public abstract class CommandTrigger : NorveVia.UI.Framework.UiKit.Interactivity.Core.EventTrigger
     {
         /// <summary>
         /// The command runs each time the named event fires, if CanExecute allows.

@@ -219,7 +219,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
             }
 
             var collectionWhereProjection = new CollectionWhereProjection<T>(collection, HasChildrenOrPredicateHolds, _predicatePropertyNames);
-            collectionWhereProjection.CollectionChanged += _collectionWhereProjectionChangedHandler;
+            ((INotifyCollectionChanged)collectionWhereProjection).CollectionChanged += _collectionWhereProjectionChangedHandler;
 
             if (notifyCollectionChanged != null)
             {

@@ -123,7 +123,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
     private class BindingEvaluator : DependencyObject, IProvideValueTarget, IServiceProvider
     {
       private static readonly DependencyProperty ValueProperty =
-        DependencyProperty.Register( nameof( Value ), typeof( object ), typeof( BindingEvaluator ) );
+        DependencyProperty.Register( "Value", typeof( object ), typeof( BindingEvaluator ) );
 
       public BindingEvaluator( BindingBase binding )
       {

@@ -1,0 +1,113 @@
+// Stand-in for the maker's framework: argument and state checks. A failed check raises
+// GuardFailed first, then throws ArgumentNullException or ArgumentException (with the given
+// message and parameter name) for arguments, GuardException for other checks.
+using System;
+
+namespace NorveVia.UI.Framework.Guards
+{
+    public class GuardException : Exception
+    {
+        public GuardException(string message) : base(message)
+        {
+        }
+    }
+
+    public class GuardFailedEventArgs : EventArgs
+    {
+        public GuardFailedEventArgs(Exception originalException)
+        {
+            OriginalException = originalException;
+        }
+
+        public string Message => OriginalException.Message;
+
+        public Exception OriginalException { get; }
+    }
+
+    public static class Guard
+    {
+        public static event EventHandler<GuardFailedEventArgs> GuardFailed;
+
+        public static void ArgumentIsNotNull(object value) => ArgumentIsNotNull(value, null, null);
+
+        public static void ArgumentIsNotNull(object value, string message) => ArgumentIsNotNull(value, message, null);
+
+        public static void ArgumentIsNotNull(object value, string message, string paramName)
+        {
+            if (value == null)
+            {
+                Fail(new ArgumentNullException(paramName, message ?? "Value cannot be null."));
+            }
+        }
+
+        public static T EnsureArgumentIsNotNull<T>(T value)
+        {
+            ArgumentIsNotNull(value);
+            return value;
+        }
+
+        public static void ArgumentIsNotNullOrWhiteSpace(string value) => ArgumentIsNotNullOrWhiteSpace(value, null);
+
+        public static void ArgumentIsNotNullOrWhiteSpace(string value, string message)
+        {
+            ArgumentIsNotNull(value, message);
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                Fail(new ArgumentException(message ?? "Value cannot be white space."));
+            }
+        }
+
+        public static void ArgumentIsNotNullOrEmpty(string value, string message)
+        {
+            ArgumentIsNotNull(value, message);
+            if (value.Length == 0)
+            {
+                Fail(new ArgumentException(message ?? "Value cannot be empty."));
+            }
+        }
+
+        public static void ArgumentIsInstanceOfType<T>(object value, string message, string paramName)
+        {
+            if (value is not T)
+            {
+                Fail(new ArgumentException(message ?? $"Value must be of type {typeof(T).FullName}.", paramName));
+            }
+        }
+
+        public static void Argument(bool condition)
+        {
+            if (!condition)
+            {
+                Fail(new ArgumentException("Argument check failed."));
+            }
+        }
+
+        public static void IsNotNull(object value) => IsNotNull(value, null, null);
+
+        public static void IsNotNull(object value, string message) => IsNotNull(value, message, null);
+
+        public static void IsNotNull(object value, string message, string paramName)
+        {
+            if (value == null)
+            {
+                Fail(new GuardException(message ?? $"{paramName ?? "Value"} must not be null."));
+            }
+        }
+
+        public static void Assert(bool condition) => Assert(condition, null);
+
+        public static void Assert(bool condition, string message)
+        {
+            if (!condition)
+            {
+                Fail(new GuardException(message ?? "Assertion failed."));
+            }
+        }
+
+        private static void Fail(Exception exception)
+        {
+            GuardFailed?.Invoke(null, new GuardFailedEventArgs(exception));
+            throw exception;
+        }
+    }
+}

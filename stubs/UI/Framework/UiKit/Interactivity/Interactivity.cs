@@ -1,0 +1,179 @@
+// Stand-in for the maker's framework: attached behaviours and event triggers. Interaction keeps a
+// collection of each per element; what is added to it is attached to that element. An
+// EventTrigger subscribes to the element's event named EventName and calls OnEvent with its args.
+using System;
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Windows;
+
+namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
+{
+    public abstract class Behavior : DependencyObject
+    {
+        public DependencyObject AssociatedObject { get; private set; }
+
+        internal void Attach(DependencyObject associatedObject)
+        {
+            AssociatedObject = associatedObject;
+            OnAttached();
+        }
+
+        internal void Detach()
+        {
+            OnDetaching();
+            AssociatedObject = null;
+        }
+
+        protected virtual void OnAttached()
+        {
+        }
+
+        protected virtual void OnDetaching()
+        {
+        }
+    }
+
+    public class EventTrigger : DependencyObject
+    {
+        private static readonly MethodInfo HandlerMethod = typeof(EventTrigger).GetMethod(nameof(OnSourceEvent), BindingFlags.Instance | BindingFlags.NonPublic);
+        private EventInfo _event;
+        private Delegate _handler;
+        private DependencyObject _source;
+
+        public string EventName { get; set; }
+
+        protected virtual void OnEvent(EventArgs eventArgs)
+        {
+        }
+
+        internal void Attach(DependencyObject source)
+        {
+            _source = source;
+            _event = source.GetType().GetEvent(EventName) ?? throw new ArgumentException($"{source.GetType().Name} has no event {EventName}.");
+            _handler = Delegate.CreateDelegate(_event.EventHandlerType, this, HandlerMethod);
+            _event.AddEventHandler(source, _handler);
+        }
+
+        internal void Detach()
+        {
+            _event?.RemoveEventHandler(_source, _handler);
+            _event = null;
+            _source = null;
+        }
+
+        private void OnSourceEvent(object sender, EventArgs eventArgs) => OnEvent(eventArgs);
+    }
+
+    public class BehaviorCollection : Collection<Behavior>
+    {
+        private readonly DependencyObject _owner;
+
+        internal BehaviorCollection(DependencyObject owner)
+        {
+            _owner = owner;
+        }
+
+        protected override void InsertItem(int index, Behavior item)
+        {
+            base.InsertItem(index, item);
+            item.Attach(_owner);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].Detach();
+            base.RemoveItem(index);
+        }
+    }
+
+    public class TriggerCollection : Collection<EventTrigger>
+    {
+        private readonly DependencyObject _owner;
+
+        internal TriggerCollection(DependencyObject owner)
+        {
+            _owner = owner;
+        }
+
+        protected override void InsertItem(int index, EventTrigger item)
+        {
+            base.InsertItem(index, item);
+            item.Attach(_owner);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            this[index].Detach();
+            base.RemoveItem(index);
+        }
+    }
+
+    /// <summary>In XAML: &lt;Interaction.Triggers&gt; holds the triggers of an element.</summary>
+    public static class Interaction
+    {
+        private static readonly DependencyProperty ShadowBehaviorsProperty =
+            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
+
+        private static readonly DependencyProperty ShadowTriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction));
+
+        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        {
+            if (obj.GetValue(ShadowBehaviorsProperty) is not BehaviorCollection behaviors)
+            {
+                obj.SetValue(ShadowBehaviorsProperty, behaviors = new BehaviorCollection(obj));
+            }
+
+            return behaviors;
+        }
+
+        public static TriggerCollection GetTriggers(DependencyObject obj)
+        {
+            if (obj.GetValue(ShadowTriggersProperty) is not TriggerCollection triggers)
+            {
+                obj.SetValue(ShadowTriggersProperty, triggers = new TriggerCollection(obj));
+            }
+
+            return triggers;
+        }
+    }
+}
+
+namespace NorveVia.UI.Framework.UiKit.Controls.Behaviors
+{
+    using System.Windows.Input;
+    using NorveVia.UI.Framework.UiKit.Interactivity.Core;
+
+    /// <summary>Drags the element's window while the left button is held on the element.</summary>
+    public class WindowDragBehavior : Behavior
+    {
+        protected override void OnAttached() => ((UIElement)AssociatedObject).MouseLeftButtonDown += OnMouseLeftButtonDown;
+
+        protected override void OnDetaching() => ((UIElement)AssociatedObject).MouseLeftButtonDown -= OnMouseLeftButtonDown;
+
+        private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 1 && Window.GetWindow((DependencyObject)sender) is { } window)
+            {
+                window.DragMove();
+            }
+        }
+    }
+
+    /// <summary>Toggles the element's window between Maximized and Normal on a double click.</summary>
+    public class WindowMaximizeOnDoubleClickBehavior : Behavior
+    {
+        protected override void OnAttached() => ((UIElement)AssociatedObject).MouseLeftButtonDown += OnMouseLeftButtonDown;
+
+        protected override void OnDetaching() => ((UIElement)AssociatedObject).MouseLeftButtonDown -= OnMouseLeftButtonDown;
+
+        private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 2 && Window.GetWindow((DependencyObject)sender) is { ResizeMode: not ResizeMode.NoResize } window)
+            {
+                window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                e.Handled = true;
+            }
+        }
+    }
+}
