@@ -64,46 +64,27 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
         private void OnSourceEvent(object sender, EventArgs eventArgs) => OnEvent(eventArgs);
     }
 
-    public class BehaviorCollection : Collection<Behavior>
+    /// <summary>Attaches what is added to it to its owner, and detaches what is removed.</summary>
+    public class AttachableCollection<T> : Collection<T>
     {
-        private readonly DependencyObject _owner;
+        private readonly Action<T> _attach;
+        private readonly Action<T> _detach;
 
-        internal BehaviorCollection(DependencyObject owner)
+        internal AttachableCollection(Action<T> attach, Action<T> detach)
         {
-            _owner = owner;
+            _attach = attach;
+            _detach = detach;
         }
 
-        protected override void InsertItem(int index, Behavior item)
+        protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            item.Attach(_owner);
+            _attach(item);
         }
 
         protected override void RemoveItem(int index)
         {
-            this[index].Detach();
-            base.RemoveItem(index);
-        }
-    }
-
-    public class TriggerCollection : Collection<EventTrigger>
-    {
-        private readonly DependencyObject _owner;
-
-        internal TriggerCollection(DependencyObject owner)
-        {
-            _owner = owner;
-        }
-
-        protected override void InsertItem(int index, EventTrigger item)
-        {
-            base.InsertItem(index, item);
-            item.Attach(_owner);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Detach();
+            _detach(this[index]);
             base.RemoveItem(index);
         }
     }
@@ -112,26 +93,26 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
     public static class Interaction
     {
         private static readonly DependencyProperty ShadowBehaviorsProperty =
-            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
+            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(AttachableCollection<Behavior>), typeof(Interaction));
 
         private static readonly DependencyProperty ShadowTriggersProperty =
-            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(TriggerCollection), typeof(Interaction));
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(AttachableCollection<EventTrigger>), typeof(Interaction));
 
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
+        public static AttachableCollection<Behavior> GetBehaviors(DependencyObject obj)
         {
-            if (obj.GetValue(ShadowBehaviorsProperty) is not BehaviorCollection behaviors)
+            if (obj.GetValue(ShadowBehaviorsProperty) is not AttachableCollection<Behavior> behaviors)
             {
-                obj.SetValue(ShadowBehaviorsProperty, behaviors = new BehaviorCollection(obj));
+                obj.SetValue(ShadowBehaviorsProperty, behaviors = new AttachableCollection<Behavior>(b => b.Attach(obj), b => b.Detach()));
             }
 
             return behaviors;
         }
 
-        public static TriggerCollection GetTriggers(DependencyObject obj)
+        public static AttachableCollection<EventTrigger> GetTriggers(DependencyObject obj)
         {
-            if (obj.GetValue(ShadowTriggersProperty) is not TriggerCollection triggers)
+            if (obj.GetValue(ShadowTriggersProperty) is not AttachableCollection<EventTrigger> triggers)
             {
-                obj.SetValue(ShadowTriggersProperty, triggers = new TriggerCollection(obj));
+                obj.SetValue(ShadowTriggersProperty, triggers = new AttachableCollection<EventTrigger>(t => t.Attach(obj), t => t.Detach()));
             }
 
             return triggers;
