@@ -1,6 +1,5 @@
-// Stand-in for the maker's framework: the exception-signatures configuration a host hands in,
-// its scopes, the common exception policy that logs what it is given, the diagnostics writer,
-// and the exception type for code in a development state.
+// Stand-in for the maker's framework: the exception-signatures configuration a host hands in, the common exception
+// policy that logs what it is given, and the exception type for code in a development state.
 using System;
 using NorveVia.UI.Core.Exceptions.Enums;
 using NorveVia.UI.Core.Log;
@@ -42,30 +41,5 @@ namespace NorveVia.UI.Core.Exceptions
 
     public class DevelopmentStateException : Exception
     {
-    }
-}
-
-namespace NorveVia.UI.Core.Exceptions.Enums
-{
-    public enum ExceptionConfigScope
-    {
-        ExceptionScopeOnStartApplication
-    }
-}
-
-namespace NorveVia.UI.Core.Exceptions.Diagnostics
-{
-    public static class ExceptionsDiagnostics
-    {
-        private static readonly ComponentTracer Tracer = ComponentTracer.Get(CoreTraceComponents.Exception);
-
-        /// <summary>Writes the exception and its inner exceptions to the trace.</summary>
-        public static void TryWriteInfoForException(Exception exception)
-        {
-            for (var current = exception; current != null; current = current.InnerException)
-            {
-                Tracer.TraceInformation($"Exception info: {current.GetType().FullName}: {current.Message}");
-            }
-        }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the maker's framework: a tracer per component that writes each message through
-// System.Diagnostics.Trace with its component name and level. Interpolated messages are built by
-// TraceMessageHandler.
+// System.Diagnostics.Trace with its component name and level.
 using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -44,27 +43,5 @@ namespace NorveVia.UI.Framework.Log
         {
             Trace.WriteLine($"{DateTime.Now:O} [{level}] {_component}: {message}");
         }
-    }
-}
-
-namespace NorveVia.UI.Framework.Log.InterpolatedStringHandlers
-{
-    [InterpolatedStringHandler]
-    public ref struct TraceMessageHandler
-    {
-        private DefaultInterpolatedStringHandler _inner;
-
-        public TraceMessageHandler(int literalLength, int formattedCount)
-        {
-            _inner = new DefaultInterpolatedStringHandler(literalLength, formattedCount);
-        }
-
-        public void AppendLiteral(string value) => _inner.AppendLiteral(value);
-
-        public void AppendFormatted<T>(T value) => _inner.AppendFormatted(value);
-
-        public void AppendFormatted<T>(T value, string format) => _inner.AppendFormatted(value, format);
-
-        public string ToStringAndClear() => _inner.ToStringAndClear();
     }
 }

@@ -1,12 +1,10 @@
-// Stand-in for the maker's framework: per-window screen monitoring (work area of the window's
-// monitor through user32, DPI and resolution changes), window ids for logs, DPI helpers, the
-// window icon, and a notifier of a dependency property's changes.
+// Stand-in for the maker's framework: per-window screen monitoring (work area of the window's monitor
+// through user32, DPI and resolution changes), window ids for logs and DPI helpers.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
-using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media;
 using Microsoft.Win32;
@@ -141,45 +139,5 @@ namespace NorveVia.UI.Framework.UiKit.Windows
         public static double GetCurrentDpiX(this Visual visual) => VisualTreeHelper.GetDpi(visual).PixelsPerInchX;
 
         public static double GetCurrentDpiY(this Visual visual) => VisualTreeHelper.GetDpi(visual).PixelsPerInchY;
-    }
-}
-
-namespace NorveVia.UI.Core.Navigation
-{
-    using NorveVia.UI.Core.Drawing;
-
-    public static class WindowIconManager
-    {
-        /// <summary>Gives the window the main window's icon, or else the program file's own.</summary>
-        public static void SetWindowIcon(Window window)
-        {
-            window.Icon ??= Application.Current?.MainWindow?.Icon
-                            ?? (Environment.ProcessPath is { } path ? IconRetriever.ExtractIconFromFile(path, 0, true) : null);
-        }
-    }
-}
-
-namespace NorveVia.UI.Framework.UiKit.Services
-{
-    public delegate void PropertyChangeNotifierValueChanged(PropertyChangeNotifier sender, object oldValue, object newValue);
-
-    /// <summary>Raises ValueChanged when the property of the source changes; holds the source weakly through a binding.</summary>
-    public sealed class PropertyChangeNotifier : DependencyObject
-    {
-        private static readonly DependencyProperty ValueProperty =
-            DependencyProperty.Register("Value", typeof(object), typeof(PropertyChangeNotifier), new PropertyMetadata(null, OnValueChanged));
-
-        public PropertyChangeNotifier(DependencyObject source, DependencyProperty property)
-        {
-            BindingOperations.SetBinding(this, ValueProperty, new Binding { Path = new PropertyPath(property), Source = source, Mode = BindingMode.OneWay });
-        }
-
-        public event PropertyChangeNotifierValueChanged ValueChanged;
-
-        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var notifier = (PropertyChangeNotifier)d;
-            notifier.ValueChanged?.Invoke(notifier, e.OldValue, e.NewValue);
-        }
     }
 }

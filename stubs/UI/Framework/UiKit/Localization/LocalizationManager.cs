@@ -1,11 +1,10 @@
-// Stand-in for the maker's framework: the localization manager and string localizers. Strings are
-// read by scope and key from the library's data file Localization/Strings.ini (sections are
-// scopes, lines are key=value) in the program's folder; no string is held here.
+// Stand-in for the maker's framework: the localization manager. Strings are read by scope and key from the
+// library's data file Localization/Strings.ini (sections are scopes, lines are key=value) in the
+// program's folder; no string is held here.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using NorveVia.UI.Framework.UiKit.Localization.Localizer.Strings;
 
 namespace NorveVia.UI.Framework.UiKit.Localization
@@ -85,23 +84,5 @@ namespace NorveVia.UI.Framework.UiKit.Localization
             /// <summary>A missing key reads as "[scope.key]", so it shows where it is used.</summary>
             public string GetString(string key) => _strings.TryGetValue(key, out var value) ? value : $"[{_scope}.{key}]";
         }
-    }
-}
-
-namespace NorveVia.UI.Framework.UiKit.Localization.Localizer.Strings
-{
-    public interface IStringLocalizer
-    {
-        bool ContainsKey(string key);
-
-        string GetString(string key);
-    }
-}
-
-namespace NorveVia.UI.Framework.UiKit.Localization.Localizer
-{
-    public enum StringLocalizationOptions
-    {
-        None
     }
 }

@@ -4,16 +4,6 @@ using System;
 using NorveVia.UI.Framework.Eka.NativeMethods.Dumpwriter.Structs;
 using NorveVia.UI.Framework.Log;
 
-namespace NorveVia.UI.Framework.Eka.NativeMethods.Dumpwriter.Structs
-{
-    public struct CustomErrorParams
-    {
-        public string Title;
-        public string Description;
-        public bool IsManual;
-    }
-}
-
 namespace NorveVia.UI.Framework.Eka.NativeMethods.Dumpwriter
 {
     public static class DumpWriterDll

@@ -1,7 +1,4 @@
-// Stand-in for the maker's native-interop layer: the product's registry paths and build mode,
-// and the driver-blockings log that a host hands in.
-using System.Collections.Generic;
-
+// Stand-in for the maker's framework: the product's registry paths and whether this is a release build.
 namespace NorveVia.Platform.NativeInterop
 {
     public static class NativeConstants
@@ -17,21 +14,5 @@ namespace NorveVia.Platform.NativeInterop
 #else
         public static bool IsReleaseMode => true;
 #endif
-    }
-}
-
-namespace NorveVia.Platform.NativeInterop.Eka.Bl.BlockingOperaton
-{
-    /// <summary>One blocking by a driver, as the log reports it.</summary>
-    public class DriverBlocking
-    {
-    }
-}
-
-namespace NorveVia.Platform.NativeInterop.Eka.Bl.DriverBlocking
-{
-    public interface IDriverBlockingsLog
-    {
-        IList<BlockingOperaton.DriverBlocking> GetLastBlockings();
     }
 }

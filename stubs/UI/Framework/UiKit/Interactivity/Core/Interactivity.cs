@@ -1,6 +1,6 @@
 // Stand-in for the maker's framework: attached behaviours and event triggers. Interaction keeps a
-// collection of each per element; what is added to it is attached to that element. An
-// EventTrigger subscribes to the element's event named EventName and calls OnEvent with its args.
+// collection of each per element; what is added to it is attached to that element. An EventTrigger
+// subscribes to the element's event named EventName and calls OnEvent with its args.
 using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
@@ -116,45 +116,6 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
             }
 
             return triggers;
-        }
-    }
-}
-
-namespace NorveVia.UI.Framework.UiKit.Controls.Behaviors
-{
-    using System.Windows.Input;
-    using NorveVia.UI.Framework.UiKit.Interactivity.Core;
-
-    /// <summary>Drags the element's window while the left button is held on the element.</summary>
-    public class WindowDragBehavior : Behavior
-    {
-        protected override void OnAttached() => ((UIElement)AssociatedObject).MouseLeftButtonDown += OnMouseLeftButtonDown;
-
-        protected override void OnDetaching() => ((UIElement)AssociatedObject).MouseLeftButtonDown -= OnMouseLeftButtonDown;
-
-        private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            if (e.ClickCount == 1 && Window.GetWindow((DependencyObject)sender) is { } window)
-            {
-                window.DragMove();
-            }
-        }
-    }
-
-    /// <summary>Toggles the element's window between Maximized and Normal on a double click.</summary>
-    public class WindowMaximizeOnDoubleClickBehavior : Behavior
-    {
-        protected override void OnAttached() => ((UIElement)AssociatedObject).MouseLeftButtonDown += OnMouseLeftButtonDown;
-
-        protected override void OnDetaching() => ((UIElement)AssociatedObject).MouseLeftButtonDown -= OnMouseLeftButtonDown;
-
-        private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            if (e.ClickCount == 2 && Window.GetWindow((DependencyObject)sender) is { ResizeMode: not ResizeMode.NoResize } window)
-            {
-                window.WindowState = window.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
-                e.Handled = true;
-            }
         }
     }
 }

@@ -3,24 +3,6 @@ using System.Runtime.InteropServices;
 using NorveVia.UI.Framework.NativeMethods.Api.User32.Enums;
 using NorveVia.UI.Framework.NativeMethods.Common;
 
-namespace NorveVia.UI.Framework.NativeMethods.Common
-{
-    [StructLayout(LayoutKind.Sequential)]
-    public struct NativePoint
-    {
-        public int X;
-        public int Y;
-    }
-}
-
-namespace NorveVia.UI.Framework.NativeMethods.Api.User32.Enums
-{
-    public enum SystemMetric
-    {
-        SmShuttingdown = 0x2000
-    }
-}
-
 namespace NorveVia.UI.Framework.NativeMethods.Api.User32
 {
     public static class User32Dll

@@ -1,6 +1,5 @@
-// Stand-in for the maker's framework: the exception thrown for an unexpected value, tolerant
-// comparisons of doubles, a Contains with a predicate, and exception helpers (critical
-// exceptions, flattening, unwrapping, tracing a suppressed exception).
+// Stand-in for the maker's framework: exception helpers: critical exceptions, flattening, unwrapping and
+// tracing a suppressed exception.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,50 +7,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using NorveVia.UI.Framework.Log;
-
-namespace NorveVia.UI.Framework.Exceptions
-{
-    public class UnexpectedValueException : ArgumentException
-    {
-        public UnexpectedValueException(object value) : this(value, null)
-        {
-        }
-
-        public UnexpectedValueException(object value, string paramName)
-            : base($"Unexpected value '{value}' of type {value?.GetType().FullName ?? "null"}.", paramName)
-        {
-        }
-    }
-}
-
-namespace NorveVia.UI.Framework.Extensions.Doubles
-{
-    public static class DoubleExtensions
-    {
-        /// <summary>Tolerance of the comparisons that take none.</summary>
-        private const double DefaultEpsilon = 1e-6;
-
-        public static bool NearlyEqual(this double a, double b) => NearlyEqual(a, b, DefaultEpsilon);
-
-        public static bool NearlyZero(this double a, double epsilon) => NearlyEqual(a, 0, epsilon);
-
-        public static bool LesserOrNearlyEqual(this double a, double b) => LesserOrNearlyEqual(a, b, DefaultEpsilon);
-
-        public static bool LesserOrNearlyEqual(this double a, double b, double epsilon) => a < b || NearlyEqual(a, b, epsilon);
-
-        public static bool LargerOrNearlyEqual(this double a, double b) => a > b || NearlyEqual(a, b, DefaultEpsilon);
-
-        private static bool NearlyEqual(double a, double b, double epsilon) => a.Equals(b) || Math.Abs(a - b) <= epsilon;
-    }
-}
-
-namespace NorveVia.UI.Framework.Extensions.Enumerables
-{
-    public static class EnumerableExtensions
-    {
-        public static bool Contains<T>(this IEnumerable<T> source, Func<T, bool> predicate) => source.Any(predicate);
-    }
-}
 
 namespace NorveVia.UI.Framework.Extensions.Exceptions
 {

@@ -1,0 +1,30 @@
+// Stand-in for the maker's framework: ResExtension, an application resource by key as a value or a binding.
+using System;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Markup;
+
+namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Extensions.Xaml
+{
+    /// <summary>An application resource by key, as a value or as a one-way binding to it.</summary>
+    public class ResExtension : MarkupExtension
+    {
+        public ResExtension()
+        {
+        }
+
+        public ResExtension(object key)
+        {
+            Key = key;
+        }
+
+        public object Key { get; set; }
+
+        public override object ProvideValue(IServiceProvider serviceProvider) => Application.Current?.TryFindResource(Key);
+
+        public BindingBase ProvideBinding()
+        {
+            return new Binding { Source = ProvideValue(null), Mode = BindingMode.OneWay };
+        }
+    }
+}
