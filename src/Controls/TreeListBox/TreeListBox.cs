@@ -438,12 +438,12 @@ public class TreeListBox : Control
         }
 
         var columns = gridView.Columns.ToList();
-        var defaults = columns.Select((column, index) => new UserGridColumnSettings
+        var defaults = Enumerable.Range(0, columns.Count).ToDictionary(index => index, index => new UserGridColumnSettings
         {
-            Width = double.IsNaN(column.Width) ? 0 : (int)column.Width,
+            Width = double.IsNaN(columns[index].Width) ? 0 : (int)columns[index].Width,
             DisplayIndex = index,
-            IsVisible = ColumnBehavior.GetIsColumnVisible(column),
-        }).Select((settings, index) => (settings, index)).ToDictionary(x => x.index, x => x.settings);
+            IsVisible = ColumnBehavior.GetIsColumnVisible(columns[index]),
+        });
         _columnSettings = new GridColumnSettingsCollection(storageName, defaults,
                                                            new UserGridColumnPersistentStorage(new KisUserRegistryStorageDecorator()));
 
