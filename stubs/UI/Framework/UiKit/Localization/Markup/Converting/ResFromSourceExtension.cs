@@ -28,15 +28,22 @@ namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Converting
         public BindingBase ProvideBinding(DependencyObject target)
         {
             var source = Source as Binding ?? new Binding { Source = Source };
-            return new Binding
+            var binding = new Binding { Path = source.Path, Mode = BindingMode.OneWay, Converter = this };
+            // A Binding takes one source kind only: copy the one the Source binding uses.
+            if (source.RelativeSource != null)
             {
-                Path = source.Path,
-                Source = source.Source,
-                RelativeSource = source.RelativeSource,
-                ElementName = source.ElementName,
-                Mode = BindingMode.OneWay,
-                Converter = this,
-            };
+                binding.RelativeSource = source.RelativeSource;
+            }
+            else if (source.ElementName != null)
+            {
+                binding.ElementName = source.ElementName;
+            }
+            else if (source.Source != null)
+            {
+                binding.Source = source.Source;
+            }
+
+            return binding;
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
+using System.Windows;
 using System.Windows.Markup;
 using NorveVia.UI.Framework.UiKit.Localization.Localizer.Strings;
 using LocEngine = NorveVia.UI.Core.Localization.Engine.ExceptionPolicy;
@@ -38,7 +40,13 @@ namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Extensions.Strings
 
         public LocParameterCollection Params { get; set; }
 
-        public override object ProvideValue(IServiceProvider serviceProvider) => ProvideConstantStringValue();
+        /// <summary>The string; the extension itself where the target property takes a LocExtension.</summary>
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            var property = (serviceProvider?.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget)?.TargetProperty;
+            var propertyType = (property as PropertyInfo)?.PropertyType ?? (property as DependencyProperty)?.PropertyType;
+            return propertyType != null && typeof(LocExtension).IsAssignableFrom(propertyType) ? this : ProvideConstantStringValue();
+        }
 
         public string ProvideConstantStringValue()
         {

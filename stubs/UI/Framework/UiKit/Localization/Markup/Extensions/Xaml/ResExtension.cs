@@ -1,4 +1,5 @@
-// Stand-in for the maker's framework: ResExtension, an application resource by key as a value or a binding.
+// Stand-in for the maker's framework: ResExtension, an application resource by key as a value or a binding;
+// in a resource dictionary it stays itself.
 using System;
 using System.Windows;
 using System.Windows.Data;
@@ -20,7 +21,13 @@ namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Extensions.Xaml
 
         public object Key { get; set; }
 
-        public override object ProvideValue(IServiceProvider serviceProvider) => Application.Current?.TryFindResource(Key);
+        /// <summary>The resource; the extension itself where it is an entry of a dictionary, read later as a ResExtension.</summary>
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            return (serviceProvider?.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget)?.TargetObject is ResourceDictionary
+                ? this
+                : Application.Current?.TryFindResource(Key);
+        }
 
         public BindingBase ProvideBinding()
         {
