@@ -1,8 +1,10 @@
 // Stand-in for the maker's framework: attached behaviours and event triggers. Interaction keeps a
 // collection of each per element; what is added to it is attached to that element. An EventTrigger
-// subscribes to the element's event named EventName and calls OnEvent with its args.
+// subscribes to the element's event named EventName and calls OnEvent with its args; it is a Freezable
+// in a FreezableCollection held by the element, so its bindings resolve against that element.
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Reflection;
 using System.Windows;
 
@@ -33,7 +35,7 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
         }
     }
 
-    public class EventTrigger : DependencyObject
+    public class EventTrigger : Freezable
     {
         private static readonly MethodInfo HandlerMethod = typeof(EventTrigger).GetMethod(nameof(OnSourceEvent), BindingFlags.Instance | BindingFlags.NonPublic);
         private EventInfo _event;
@@ -62,6 +64,8 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
         }
 
         private void OnSourceEvent(object sender, EventArgs eventArgs) => OnEvent(eventArgs);
+
+        protected override Freezable CreateInstanceCore() => (Freezable)Activator.CreateInstance(GetType());
     }
 
     /// <summary>Attaches what is added to it to its owner, and detaches what is removed.</summary>
@@ -92,27 +96,43 @@ namespace NorveVia.UI.Framework.UiKit.Interactivity.Core
     /// <summary>In XAML: &lt;Interaction.Triggers&gt; holds the triggers of an element.</summary>
     public static class Interaction
     {
-        private static readonly DependencyProperty ShadowBehaviorsProperty =
+        // Registered under other names than "Behaviors" and "Triggers": WPF's XAML reader reads a property
+        // it finds registered under the accessor's name straight from the element, and would get null
+        // instead of calling GetBehaviors or GetTriggers.
+        private static readonly DependencyProperty BehaviorsProperty =
             DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(AttachableCollection<Behavior>), typeof(Interaction));
 
-        private static readonly DependencyProperty ShadowTriggersProperty =
-            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(AttachableCollection<EventTrigger>), typeof(Interaction));
+        private static readonly DependencyProperty TriggersProperty =
+            DependencyProperty.RegisterAttached("ShadowTriggers", typeof(FreezableCollection<EventTrigger>), typeof(Interaction));
 
         public static AttachableCollection<Behavior> GetBehaviors(DependencyObject obj)
         {
-            if (obj.GetValue(ShadowBehaviorsProperty) is not AttachableCollection<Behavior> behaviors)
+            if (obj.GetValue(BehaviorsProperty) is not AttachableCollection<Behavior> behaviors)
             {
-                obj.SetValue(ShadowBehaviorsProperty, behaviors = new AttachableCollection<Behavior>(b => b.Attach(obj), b => b.Detach()));
+                obj.SetValue(BehaviorsProperty, behaviors = new AttachableCollection<Behavior>(b => b.Attach(obj), b => b.Detach()));
             }
 
             return behaviors;
         }
 
-        public static AttachableCollection<EventTrigger> GetTriggers(DependencyObject obj)
+        public static FreezableCollection<EventTrigger> GetTriggers(DependencyObject obj)
         {
-            if (obj.GetValue(ShadowTriggersProperty) is not AttachableCollection<EventTrigger> triggers)
+            if (obj.GetValue(TriggersProperty) is not FreezableCollection<EventTrigger> triggers)
             {
-                obj.SetValue(ShadowTriggersProperty, triggers = new AttachableCollection<EventTrigger>(t => t.Attach(obj), t => t.Detach()));
+                triggers = new FreezableCollection<EventTrigger>();
+                ((INotifyCollectionChanged)triggers).CollectionChanged += (_, e) =>
+                {
+                    foreach (EventTrigger trigger in e.OldItems ?? Array.Empty<EventTrigger>())
+                    {
+                        trigger.Detach();
+                    }
+
+                    foreach (EventTrigger trigger in e.NewItems ?? Array.Empty<EventTrigger>())
+                    {
+                        trigger.Attach(obj);
+                    }
+                };
+                obj.SetValue(TriggersProperty, triggers);
             }
 
             return triggers;
