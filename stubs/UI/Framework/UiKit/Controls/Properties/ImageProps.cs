@@ -11,17 +11,13 @@ namespace NorveVia.UI.Framework.UiKit.Controls.Properties
         public static readonly DependencyProperty SvgBrushProperty =
             DependencyProperty.RegisterAttached("SvgBrush", typeof(Brush), typeof(ImageProps), new PropertyMetadata(null, OnSvgBrushChanged));
 
-        public static Brush GetSvgBrush(DependencyObject obj) => (Brush)obj.GetValue(SvgBrushProperty);
-
-        public static void SetSvgBrush(DependencyObject obj, Brush value) => obj.SetValue(SvgBrushProperty, value);
-
         private static void OnSvgBrushChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is Image { Source: DrawingImage drawingImage } image && e.NewValue is Brush brush)
             {
                 var recoloured = drawingImage.Clone();
                 Recolour(recoloured.Drawing, brush);
-                image.Source = recoloured;
+                image.SetCurrentValue(Image.SourceProperty, recoloured);
             }
         }
 

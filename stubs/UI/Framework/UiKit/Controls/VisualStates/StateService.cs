@@ -1,4 +1,6 @@
 // Stand-in for the maker's framework: the visual state of every button, kept up to date for templates.
+using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
@@ -14,15 +16,30 @@ namespace NorveVia.UI.Framework.UiKit.Controls.VisualStates
     }
 
     /// <summary>
-    /// State is kept up to date on every ButtonBase once the service is first used: Disabled,
-    /// Pressed, Hover or Normal, in that order of precedence.
+    /// State is kept up to date on every ButtonBase from its first Loaded: Disabled, Pressed, Hover
+    /// or Normal, in that order of precedence.
     /// </summary>
     public static class StateService
     {
         public static readonly DependencyProperty StateProperty =
             DependencyProperty.RegisterAttached("State", typeof(VisualState), typeof(StateService), new PropertyMetadata(VisualState.Normal));
 
-        static StateService()
+        /// <summary>
+        /// Runs when this assembly loads, before any button's first Loaded; not where WPF is missing
+        /// (the tests load this assembly on plain .NET).
+        /// </summary>
+#pragma warning disable CA2255 // the class handlers must be in place before the first button loads
+        [ModuleInitializer]
+        internal static void RegisterWhereWpfRuns()
+#pragma warning restore CA2255
+        {
+            if (Type.GetType("System.Windows.Controls.Primitives.ButtonBase, PresentationFramework", false) != null)
+            {
+                RegisterClassHandlers();
+            }
+        }
+
+        private static void RegisterClassHandlers()
         {
             foreach (var routedEvent in new[] { UIElement.MouseEnterEvent, UIElement.MouseLeaveEvent, UIElement.PreviewMouseDownEvent, UIElement.PreviewMouseUpEvent, FrameworkElement.LoadedEvent })
             {
@@ -36,8 +53,6 @@ namespace NorveVia.UI.Framework.UiKit.Controls.VisualStates
                 button.IsEnabledChanged += OnIsEnabledChanged;
             }));
         }
-
-        public static VisualState GetState(DependencyObject obj) => (VisualState)obj.GetValue(StateProperty);
 
         public static void SetState(DependencyObject obj, VisualState value) => obj.SetValue(StateProperty, value);
 
