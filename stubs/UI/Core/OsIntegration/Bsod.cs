@@ -13,7 +13,7 @@ namespace NorveVia.UI.Core.OsIntegration
         /// <summary>Each inner array: frames that must all stand, in this order, at the top of the stack.</summary>
         protected abstract string[][] BsodStackTopSignatures { get; set; }
 
-        /// <summary>Each inner array: frames that must all stand in the stack, in this order.</summary>
+        /// <summary>Each inner array: frames that must all stand in the stack, in call order (caller first).</summary>
         protected abstract string[][] BsodMethodChainsSignatures { get; set; }
 
         public bool ShouldGenerateBsod(string stackTrace)
@@ -37,22 +37,23 @@ namespace NorveVia.UI.Core.OsIntegration
                    && chain.Select((signature, i) => frames[start + i].Contains(signature, StringComparison.Ordinal)).All(x => x);
         }
 
+        /// <summary>A stack trace lists the callee first, so the chain, caller first, is looked for from the bottom up.</summary>
         private static bool ContainsChain(string[] frames, string[] chain)
         {
-            var position = 0;
+            var position = frames.Length - 1;
             foreach (var signature in chain)
             {
-                while (position < frames.Length && !frames[position].Contains(signature, StringComparison.Ordinal))
+                while (position >= 0 && !frames[position].Contains(signature, StringComparison.Ordinal))
                 {
-                    position++;
+                    position--;
                 }
 
-                if (position == frames.Length)
+                if (position < 0)
                 {
                     return false;
                 }
 
-                position++;
+                position--;
             }
 
             return chain.Length > 0;
