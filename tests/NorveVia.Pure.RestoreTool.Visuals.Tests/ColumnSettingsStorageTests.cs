@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core;
 using NorveVia.Pure.RestoreTool.Visuals.Helpers;
 using NorveVia.Pure.RestoreTool.Visuals.PersistentStorage;
+using NorveVia.UI.Framework.Guards;
 using NorveVia.UI.Framework.IoC;
 using NorveVia.UI.Framework.Storage;
 using Xunit;
@@ -72,7 +72,7 @@ public class ColumnSettingsStorageTests
     {
         var storage = new KisUserRegistryStorageDecorator();
 
-        Assert.Throws<ArgumentNullException>(() => storage.SetValue(@"\Refused\value", null));
+        Assert.Throws<GuardArgumentNullException>(() => storage.SetValue(@"\Refused\value", null));
         Assert.DoesNotContain(Registry.Values.Keys, k => k.Key.EndsWith("Refused"));
     }
 }

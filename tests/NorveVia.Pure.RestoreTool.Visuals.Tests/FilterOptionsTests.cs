@@ -1,5 +1,5 @@
-using System;
 using NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core;
+using NorveVia.UI.Framework.Guards;
 using Xunit;
 
 namespace NorveVia.Pure.RestoreTool.Visuals.Tests;
@@ -17,6 +17,6 @@ public class FilterOptionsTests
         options.SearchText = "abc";
 
         Assert.Equal(1, raised);
-        Assert.Throws<ArgumentNullException>(() => options.SearchText = null);
+        Assert.Throws<GuardArgumentNullException>(() => options.SearchText = null);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the maker's framework: argument and state checks. A failed check raises
-// GuardFailed first, then throws ArgumentNullException or ArgumentException (with the given
-// message and parameter name) for arguments, GuardException for other checks.
+// GuardFailed first, then throws a GuardException: GuardArgumentNullException or
+// GuardArgumentException (with the given message and parameter name) for arguments.
 using System;
 
 namespace NorveVia.UI.Framework.Guards
@@ -8,6 +8,23 @@ namespace NorveVia.UI.Framework.Guards
     public class GuardException : Exception
     {
         public GuardException(string message) : base(message)
+        {
+        }
+    }
+
+    public class GuardArgumentException : GuardException
+    {
+        public GuardArgumentException(string message, string paramName) : base(message)
+        {
+            ParamName = paramName;
+        }
+
+        public string ParamName { get; }
+    }
+
+    public class GuardArgumentNullException : GuardArgumentException
+    {
+        public GuardArgumentNullException(string message, string paramName) : base(message, paramName)
         {
         }
     }
@@ -36,7 +53,7 @@ namespace NorveVia.UI.Framework.Guards
         {
             if (value == null)
             {
-                Fail(new ArgumentNullException(paramName, message ?? "Value cannot be null."));
+                Fail(new GuardArgumentNullException(message ?? "Value cannot be null.", paramName));
             }
         }
 
@@ -53,7 +70,7 @@ namespace NorveVia.UI.Framework.Guards
             ArgumentIsNotNull(value, message);
             if (string.IsNullOrWhiteSpace(value))
             {
-                Fail(new ArgumentException(message ?? "Value cannot be white space."));
+                Fail(new GuardArgumentException(message ?? "Value cannot be white space.", null));
             }
         }
 
@@ -62,7 +79,7 @@ namespace NorveVia.UI.Framework.Guards
             ArgumentIsNotNull(value, message);
             if (value.Length == 0)
             {
-                Fail(new ArgumentException(message ?? "Value cannot be empty."));
+                Fail(new GuardArgumentException(message ?? "Value cannot be empty.", null));
             }
         }
 
@@ -70,7 +87,7 @@ namespace NorveVia.UI.Framework.Guards
         {
             if (value is not T)
             {
-                Fail(new ArgumentException(message ?? $"Value must be of type {typeof(T).FullName}.", paramName));
+                Fail(new GuardArgumentException(message ?? $"Value must be of type {typeof(T).FullName}.", paramName));
             }
         }
 
@@ -78,7 +95,7 @@ namespace NorveVia.UI.Framework.Guards
         {
             if (!condition)
             {
-                Fail(new ArgumentException("Argument check failed."));
+                Fail(new GuardArgumentException("Argument check failed.", null));
             }
         }
 
