@@ -11,7 +11,6 @@ namespace NorveVia.UI.Core.LongNameIO
     [Flags]
     public enum LongPathValidationFlags
     {
-        None = 0,
         /// <summary>The path is shorter than MAX_PATH.</summary>
         MaxPath = 1,
         /// <summary>The last segment is a valid file name.</summary>

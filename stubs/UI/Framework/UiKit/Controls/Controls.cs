@@ -11,8 +11,6 @@ namespace NorveVia.UI.Framework.UiKit.Controls
     public class TextInputLocPlaceholder
     {
         public string Text { get; set; }
-
-        public override string ToString() => Text;
     }
 
     public enum TextInputFlowBehaviorType
