@@ -30,7 +30,7 @@ namespace NorveVia.UI.Framework.UiKit.Extensions
         public static T FindVisualChild<T>(this DependencyObject obj) where T : DependencyObject
             => obj.FindVisualChildren<T>().FirstOrDefault();
 
-        /// <summary>Every descendant of type T, depth first.</summary>
+        /// <summary>Every outermost descendant of type T, depth first: the walk does not look inside a match.</summary>
         public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject obj) where T : DependencyObject
         {
             if (obj is not (Visual or System.Windows.Media.Media3D.Visual3D))
@@ -44,6 +44,7 @@ namespace NorveVia.UI.Framework.UiKit.Extensions
                 if (child is T match)
                 {
                     yield return match;
+                    continue;
                 }
 
                 foreach (var descendant in child.FindVisualChildren<T>())
