@@ -43,11 +43,13 @@ public class TreeListBox : Control
             new PropertyMetadata(null, (d, e) => ((TreeListBox)d).OnColumnsChanged((GridViewColumnList)e.OldValue, (GridViewColumnList)e.NewValue)));
 
     /// <summary>
-    /// Expand state of rows that have no state of their own when the model is set or replaced.
+    /// Expand state of rows that have no state of their own when the model is set or replaced; a
+    /// new value is applied to the rows already shown.
     /// </summary>
     public static readonly DependencyProperty CollapseModeProperty =
         DependencyProperty.Register(nameof(CollapseMode), typeof(CollapseMode), typeof(TreeListBox),
-            new PropertyMetadata(CollapseMode.None));
+            new PropertyMetadata(CollapseMode.None,
+                (d, e) => ((TreeListBox)d)._projection?.ApplyExpandedState(new Dictionary<object, bool>(), (CollapseMode)e.NewValue)));
 
     public static readonly DependencyProperty FilterProperty =
         DependencyProperty.Register(nameof(Filter), typeof(string), typeof(TreeListBox),
@@ -58,8 +60,9 @@ public class TreeListBox : Control
             new PropertyMetadata(null, (d, e) => ((TreeListBox)d).RebuildProjection()));
 
     /// <summary>
-    /// Follows the inner ListView's selected row (a TreeItem). A model value set from outside is
-    /// revealed by expanding its ancestors, and its row is selected.
+    /// Follows the model value of the inner ListView's selected row. A model value set from outside
+    /// is revealed by expanding its ancestors, and its row is selected once the template and the
+    /// tree exist.
     /// </summary>
     public static readonly DependencyProperty SelectedItemProperty =
         DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListBox),
@@ -106,6 +109,9 @@ public class TreeListBox : Control
     private bool _isSorted;
     private GridColumnSettingsCollection _columnSettings;
     private bool _isSyncingSelection;
+
+    private static readonly DependencyPropertyDescriptor IsColumnVisibleDescriptor =
+        DependencyPropertyDescriptor.FromProperty(ColumnBehavior.IsColumnVisibleProperty, typeof(GridViewColumn));
 
     static TreeListBox()
     {
@@ -200,9 +206,9 @@ public class TreeListBox : Control
             FillGridViewColumns();
             _listView.ItemsSource = _rows;
             _listView.SelectionChanged += OnListViewSelectionChanged;
+            OnSelectedItemChanged(SelectedItem);
+            TemplateAppliedEvent?.Invoke(this, EventArgs.Empty);
         }
-
-        TemplateAppliedEvent?.Invoke(this, EventArgs.Empty);
     }
 
     public void ExpandAll() => _projection?.ExpandAll();
@@ -268,6 +274,10 @@ public class TreeListBox : Control
         RebuildProjection();
     }
 
+    /// <summary>
+    /// The GridView shows the declared columns whose ColumnBehavior.IsColumnVisible is true, and
+    /// follows that flag when it changes.
+    /// </summary>
     private void FillGridViewColumns()
     {
         if (_listView?.View is not GridView gridView)
@@ -278,7 +288,41 @@ public class TreeListBox : Control
         gridView.Columns.Clear();
         foreach (var column in Columns ?? new GridViewColumnList())
         {
-            gridView.Columns.Add(column);
+            IsColumnVisibleDescriptor.RemoveValueChanged(column, OnColumnVisibilityChanged);
+            IsColumnVisibleDescriptor.AddValueChanged(column, OnColumnVisibilityChanged);
+            if (ColumnBehavior.GetIsColumnVisible(column))
+            {
+                gridView.Columns.Add(column);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A column shown again goes back to its stored place (its declared place when nothing is
+    /// stored); the change is stored.
+    /// </summary>
+    private void OnColumnVisibilityChanged(object sender, EventArgs e)
+    {
+        var column = (GridViewColumn)sender;
+        var declaredIndex = Columns?.IndexOf(column) ?? -1;
+        if (declaredIndex < 0 || _listView?.View is not GridView gridView)
+        {
+            return;
+        }
+
+        if (!ColumnBehavior.GetIsColumnVisible(column))
+        {
+            gridView.Columns.Remove(column);
+        }
+        else if (!gridView.Columns.Contains(column))
+        {
+            var displayIndex = _columnSettings?.GetColumnSettings(declaredIndex).DisplayIndex ?? declaredIndex;
+            gridView.Columns.Insert(Math.Min(Math.Max(displayIndex, 0), gridView.Columns.Count), column);
+        }
+
+        if (_columnSettings != null)
+        {
+            SaveColumnSettings(gridView, Columns);
         }
     }
 
@@ -346,6 +390,13 @@ public class TreeListBox : Control
         }
 
         UpdateIsEmpty();
+        if (_projection != null && !string.IsNullOrEmpty(_filterOptions.SearchText))
+        {
+            RaiseEvent(new RoutedEventArgs(FilterAppliedEvent, this));
+            _searchTextHighlightManager.UpdateSearchText(Filter);
+        }
+
+        OnSelectedItemChanged(SelectedItem);
     }
 
     private void UpdateIsEmpty()
@@ -399,7 +450,7 @@ public class TreeListBox : Control
         }
 
         _isSyncingSelection = true;
-        SetCurrentValue(SelectedItemProperty, _listView.SelectedItem);
+        SetCurrentValue(SelectedItemProperty, (_listView.SelectedItem as TreeItem)?.Value);
         _isSyncingSelection = false;
     }
 
@@ -410,10 +461,10 @@ public class TreeListBox : Control
             return;
         }
 
-        if (value != null && value is not TreeItem && _projection != null)
+        if (value != null && value is not TreeItem)
         {
-            _projection.EnsureAvailable(value);
-            value = _rows.FirstOrDefault(row => ReferenceEquals(row.Value, value));
+            _projection?.EnsureAvailable(value);
+            value = _rows?.FirstOrDefault(row => ReferenceEquals(row.Value, value));
         }
 
         _listView.SelectedItem = value;
@@ -426,8 +477,9 @@ public class TreeListBox : Control
     #region Column settings
 
     /// <summary>
-    /// Reads each column's width, position and visibility stored under StorageName, with the
-    /// declared values as defaults, and writes them back when the user resizes or moves a column.
+    /// Reads each declared column's width, position and visibility stored under StorageName, keyed
+    /// by its index among Columns, with the declared values as defaults, and writes them back when
+    /// the user resizes or moves a column or its visibility changes.
     /// </summary>
     private void LoadColumnSettings()
     {
@@ -437,31 +489,34 @@ public class TreeListBox : Control
             return;
         }
 
-        var columns = gridView.Columns.ToList();
+        var columns = (Columns ?? new GridViewColumnList()).ToList();
         var defaults = Enumerable.Range(0, columns.Count).ToDictionary(index => index, index => new UserGridColumnSettings
         {
             Width = double.IsNaN(columns[index].Width) ? 0 : (int)columns[index].Width,
             DisplayIndex = index,
             IsVisible = ColumnBehavior.GetIsColumnVisible(columns[index]),
         });
-        _columnSettings = new GridColumnSettingsCollection(storageName, defaults,
-                                                           new UserGridColumnPersistentStorage(new KisUserRegistryStorageDecorator()));
+        var columnSettings = new GridColumnSettingsCollection(storageName, defaults,
+                                                              new UserGridColumnPersistentStorage(new KisUserRegistryStorageDecorator()));
 
-        var stored = columns.Select((column, index) => (column, settings: _columnSettings.GetColumnSettings(index))).ToList();
+        // The stored values are applied before _columnSettings is set, so applying them stores nothing.
+        var stored = columns.Select((column, index) => (column, settings: columnSettings.GetColumnSettings(index))).ToList();
         foreach (var (column, settings) in stored)
         {
-            ColumnBehavior.SetIsColumnVisible(column, settings.IsVisible);
+            column.SetCurrentValue(ColumnBehavior.IsColumnVisibleProperty, settings.IsVisible);
             if (settings.Width > 0)
             {
                 column.Width = settings.Width;
             }
         }
 
-        foreach (var (column, settings) in stored.OrderBy(x => x.settings.DisplayIndex))
+        var shown = stored.Where(x => x.settings.IsVisible).OrderBy(x => x.settings.DisplayIndex).Select(x => x.column).ToList();
+        for (var target = 0; target < shown.Count; target++)
         {
-            var target = Math.Min(Math.Max(settings.DisplayIndex, 0), gridView.Columns.Count - 1);
-            gridView.Columns.Move(gridView.Columns.IndexOf(column), target);
+            gridView.Columns.Move(gridView.Columns.IndexOf(shown[target]), target);
         }
+
+        _columnSettings = columnSettings;
 
         var widthDescriptor = DependencyPropertyDescriptor.FromProperty(GridViewColumn.WidthProperty, typeof(GridViewColumn));
         foreach (var column in columns)
@@ -478,15 +533,25 @@ public class TreeListBox : Control
         };
     }
 
+    /// <summary>
+    /// Width is the column's new width, ActualWidth only while it is Auto; a hidden column keeps
+    /// its stored place.
+    /// </summary>
     private void SaveColumnSettings(GridView gridView, IList<GridViewColumn> columns)
     {
         for (var index = 0; index < columns.Count; index++)
         {
             var column = columns[index];
+            var width = double.IsNaN(column.Width) ? column.ActualWidth : column.Width;
+            var displayIndex = gridView.Columns.IndexOf(column);
             _columnSettings.UpdateColumnSettings(index, settings =>
             {
-                settings.Width = double.IsNaN(column.ActualWidth) ? 0 : (int)column.ActualWidth;
-                settings.DisplayIndex = gridView.Columns.IndexOf(column);
+                settings.Width = double.IsNaN(width) ? 0 : (int)width;
+                if (displayIndex >= 0)
+                {
+                    settings.DisplayIndex = displayIndex;
+                }
+
                 settings.IsVisible = ColumnBehavior.GetIsColumnVisible(column);
             });
         }
