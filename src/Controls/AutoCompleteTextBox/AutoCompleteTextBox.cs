@@ -184,7 +184,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
                 var listBoxItemFromOriginalSource = (e.OriginalSource as FrameworkElement)?.FindVisualParent<ListBoxItem>();
                 if (listBoxItemFromOriginalSource != null)
                 {
-                    _textBox.Text = listBoxItemFromOriginalSource.Content?.ToString();
+                    _textBox.SetCurrentValue(TextBox.TextProperty, listBoxItemFromOriginalSource.Content?.ToString());
                     // Puts the caret after the inserted text; a null Content gives null text, so
                     // the fallback is 0.
                     _textBox.CaretIndex = _textBox.Text?.Length ?? 0;
@@ -240,7 +240,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
         {
             if (_listBox.SelectedItem != null)
             {
-                _textBox.Text = _listBox.SelectedItem.ToString();
+                _textBox.SetCurrentValue(TextBox.TextProperty, _listBox.SelectedItem.ToString());
                 _textBox.CaretIndex = _textBox.Text.Length;
                 IsDropDownOpen = false;
             }

@@ -120,7 +120,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.DialogHeader
                 {
                     dialog._searchTextBox.Focusable = false;
                     // Hiding the search box clears its text, which also resets the search.
-                    dialog._searchTextBox.Text = string.Empty;
+                    dialog._searchTextBox.SetCurrentValue(TextBox.TextProperty, string.Empty);
                 }
             }
         }

@@ -1,16 +1,27 @@
 using NorveVia.UI.Framework.UiKit.Controls.Behaviors;
 using NorveVia.UI.Framework.UiKit.Extensions;
 using NorveVia.UI.Framework.UiKit.Interactivity.Core;
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace NorveVia.Pure.RestoreTool.Visuals.Controls.WindowFrame;
 
 /// <summary>
-/// Custom window chrome whose header drags the window and toggles maximize on double-click.
+/// Custom window chrome whose header drags the window and toggles maximize on double-click; it
+/// answers the minimize, maximize, restore and close commands of its header's buttons for its window.
 /// </summary>
 public class WindowFrame : ContentControl
 {
+    public WindowFrame()
+    {
+        AddWindowCommand(SystemCommands.MinimizeWindowCommand, SystemCommands.MinimizeWindow);
+        AddWindowCommand(SystemCommands.MaximizeWindowCommand, SystemCommands.MaximizeWindow);
+        AddWindowCommand(SystemCommands.RestoreWindowCommand, SystemCommands.RestoreWindow);
+        AddWindowCommand(SystemCommands.CloseWindowCommand, SystemCommands.CloseWindow);
+    }
+
     public static readonly DependencyProperty ResizeModeProperty
         = DependencyProperty.Register(nameof(ResizeMode), typeof(ResizeMode), typeof(WindowFrame));
 
@@ -60,6 +71,11 @@ public class WindowFrame : ContentControl
     {
         get => (WindowState)GetValue(WindowStateProperty);
         set => SetValue(WindowStateProperty, value);
+    }
+
+    private void AddWindowCommand(RoutedCommand command, Action<Window> action)
+    {
+        CommandBindings.Add(new CommandBinding(command, (_, _) => action(Window.GetWindow(this))));
     }
 
     public override void OnApplyTemplate()
