@@ -35,6 +35,14 @@ public sealed class Folder : FileItem, IExpandable, IDropTarget<List<object>>
 
     public Folder(string name, DateTime modified, params FileItem[] children) : base(name, 0, modified)
     {
+        // Size is the sum of the children: a change of children changes it here and in every folder above.
+        Children.CollectionChanged += (_, _) =>
+        {
+            for (var folder = this; folder != null; folder = folder.Parent)
+            {
+                folder.PropertyChanged?.Invoke(folder, new PropertyChangedEventArgs(nameof(Size)));
+            }
+        };
         foreach (var child in children)
         {
             Add(child);
