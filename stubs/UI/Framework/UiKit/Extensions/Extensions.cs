@@ -134,6 +134,23 @@ namespace NorveVia.UI.Framework.UiKit.Extensions
             return clone;
         }
 
+        /// <summary>A Binding takes one source kind only: the one the binding uses is set on target.</summary>
+        internal static void CopySourceTo(this Binding binding, Binding target)
+        {
+            if (binding.ElementName != null)
+            {
+                target.ElementName = binding.ElementName;
+            }
+            else if (binding.RelativeSource != null)
+            {
+                target.RelativeSource = binding.RelativeSource;
+            }
+            else if (binding.Source != null)
+            {
+                target.Source = binding.Source;
+            }
+        }
+
         private static BindingBase Clone(BindingBase binding)
         {
             switch (binding)
@@ -153,19 +170,7 @@ namespace NorveVia.UI.Framework.UiKit.Extensions
                         UpdateSourceTrigger = b.UpdateSourceTrigger,
                         IsAsync = b.IsAsync,
                     };
-                    if (b.ElementName != null)
-                    {
-                        copy.ElementName = b.ElementName;
-                    }
-                    else if (b.RelativeSource != null)
-                    {
-                        copy.RelativeSource = b.RelativeSource;
-                    }
-                    else if (b.Source != null)
-                    {
-                        copy.Source = b.Source;
-                    }
-
+                    b.CopySourceTo(copy);
                     return copy;
                 case MultiBinding m:
                     var multi = new MultiBinding

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
+using NorveVia.UI.Framework.UiKit.Extensions;
 
 namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Converting
 {
@@ -29,20 +30,7 @@ namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Converting
         {
             var source = Source as Binding ?? new Binding { Source = Source };
             var binding = new Binding { Path = source.Path, Mode = BindingMode.OneWay, Converter = this };
-            // A Binding takes one source kind only: copy the one the Source binding uses.
-            if (source.RelativeSource != null)
-            {
-                binding.RelativeSource = source.RelativeSource;
-            }
-            else if (source.ElementName != null)
-            {
-                binding.ElementName = source.ElementName;
-            }
-            else if (source.Source != null)
-            {
-                binding.Source = source.Source;
-            }
-
+            source.CopySourceTo(binding);
             return binding;
         }
 
