@@ -62,7 +62,7 @@ public class TreeListBox : Control
     /// <summary>
     /// Follows the model value of the inner ListView's selected row. A model value set from outside
     /// is revealed by expanding its ancestors, and its row is selected once the template and the
-    /// tree exist.
+    /// tree that holds it exist; the control's own changes to the rows leave it alone.
     /// </summary>
     public static readonly DependencyProperty SelectedItemProperty =
         DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListBox),
@@ -386,7 +386,10 @@ public class TreeListBox : Control
 
         if (_listView != null)
         {
+            // The ListView drops the old row here; SelectedItem keeps its value and is applied below.
+            _isSyncingSelection = true;
             _listView.ItemsSource = _rows;
+            _isSyncingSelection = false;
         }
 
         UpdateIsEmpty();
@@ -444,7 +447,7 @@ public class TreeListBox : Control
 
     private void OnListViewSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        if (e.OriginalSource != _listView)
+        if (e.OriginalSource != _listView || _isSyncingSelection)
         {
             return;
         }
@@ -467,7 +470,10 @@ public class TreeListBox : Control
             value = _rows?.FirstOrDefault(row => ReferenceEquals(row.Value, value));
         }
 
+        // A value whose row does not exist yet stays SelectedItem while the ListView selects nothing.
+        _isSyncingSelection = value == null;
         _listView.SelectedItem = value;
+        _isSyncingSelection = false;
         if (value != null)
         {
             _listView.ScrollIntoView(value);
