@@ -108,6 +108,7 @@ public class TreeListBox : Control
     private ListSortDirection _sortDirection;
     private bool _isSorted;
     private GridColumnSettingsCollection _columnSettings;
+    private IList<GridViewColumn> _settingsColumns;
     private bool _isSyncingSelection;
 
     private static readonly DependencyPropertyDescriptor IsColumnVisibleDescriptor =
@@ -298,14 +299,13 @@ public class TreeListBox : Control
     }
 
     /// <summary>
-    /// A column shown again goes back to its stored place (its declared place when nothing is
-    /// stored); the change is stored.
+    /// A column shown again goes after the shown columns whose place comes before its own; the
+    /// change is stored.
     /// </summary>
     private void OnColumnVisibilityChanged(object sender, EventArgs e)
     {
         var column = (GridViewColumn)sender;
-        var declaredIndex = Columns?.IndexOf(column) ?? -1;
-        if (declaredIndex < 0 || _listView?.View is not GridView gridView)
+        if (Columns?.Contains(column) != true || _listView?.View is not GridView gridView)
         {
             return;
         }
@@ -316,14 +316,24 @@ public class TreeListBox : Control
         }
         else if (!gridView.Columns.Contains(column))
         {
-            var displayIndex = _columnSettings?.GetColumnSettings(declaredIndex).DisplayIndex ?? declaredIndex;
-            gridView.Columns.Insert(Math.Min(Math.Max(displayIndex, 0), gridView.Columns.Count), column);
+            var place = GetColumnPlace(column);
+            gridView.Columns.Insert(gridView.Columns.Count(shown => GetColumnPlace(shown) < place), column);
         }
 
         if (_columnSettings != null)
         {
-            SaveColumnSettings(gridView, Columns);
+            SaveColumnSettings(gridView, _settingsColumns);
         }
+    }
+
+    /// <summary>
+    /// The column's stored display index when settings were loaded for it, else its index among
+    /// Columns.
+    /// </summary>
+    private int GetColumnPlace(GridViewColumn column)
+    {
+        var settingsIndex = _settingsColumns?.IndexOf(column) ?? -1;
+        return settingsIndex >= 0 ? _columnSettings.GetColumnSettings(settingsIndex).DisplayIndex : Columns.IndexOf(column);
     }
 
     /// <summary>
@@ -523,6 +533,7 @@ public class TreeListBox : Control
         }
 
         _columnSettings = columnSettings;
+        _settingsColumns = columns;
 
         var widthDescriptor = DependencyPropertyDescriptor.FromProperty(GridViewColumn.WidthProperty, typeof(GridViewColumn));
         foreach (var column in columns)
