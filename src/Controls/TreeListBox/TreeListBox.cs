@@ -535,10 +535,18 @@ public class TreeListBox : Control
         _columnSettings = columnSettings;
         _settingsColumns = columns;
 
+        // A double-click on a gripper sets Width to NaN, and ActualWidth becomes the fitted width
+        // only once layout has measured the column: a new width is saved after the next layout pass.
+        void SaveAfterLayout(object sender, EventArgs e)
+        {
+            LayoutUpdated -= SaveAfterLayout;
+            SaveColumnSettings(gridView, columns);
+        }
+
         var widthDescriptor = DependencyPropertyDescriptor.FromProperty(GridViewColumn.WidthProperty, typeof(GridViewColumn));
         foreach (var column in columns)
         {
-            widthDescriptor.AddValueChanged(column, (_, _) => SaveColumnSettings(gridView, columns));
+            widthDescriptor.AddValueChanged(column, (_, _) => LayoutUpdated += SaveAfterLayout);
         }
 
         gridView.Columns.CollectionChanged += (_, e) =>
