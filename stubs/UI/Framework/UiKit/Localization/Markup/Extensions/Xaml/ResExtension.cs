@@ -21,10 +21,13 @@ namespace NorveVia.UI.Framework.UiKit.Localization.Markup.Extensions.Xaml
 
         public object Key { get; set; }
 
-        /// <summary>The resource; the extension itself where it is an entry of a dictionary, read later as a ResExtension.</summary>
+        /// <summary>
+        /// The resource; the extension itself where it is an entry of a dictionary, read later as a ResExtension.
+        /// A compiled dictionary creates its entries on first lookup with no target object.
+        /// </summary>
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            return (serviceProvider?.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget)?.TargetObject is ResourceDictionary
+            return serviceProvider?.GetService(typeof(IProvideValueTarget)) is IProvideValueTarget { TargetObject: null or ResourceDictionary }
                 ? this
                 : Application.Current?.TryFindResource(Key);
         }
