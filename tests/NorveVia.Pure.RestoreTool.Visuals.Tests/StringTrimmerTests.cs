@@ -33,6 +33,14 @@ public class StringTrimmerTests
     }
 
     [Fact]
+    public void ALocalPathKeepsRepeatedFolderNamesInItsMiddle()
+    {
+        var trimmed = Trim(@"C:\data\x\data\x\report.txt", 26);
+
+        Assert.Equal(@"C:\data\...ta\x\report.txt", trimmed);
+    }
+
+    [Fact]
     public void AUncPathKeepsItsServer()
     {
         var trimmed = Trim(@"\\server\share\projects\2026\plan.txt", 28);

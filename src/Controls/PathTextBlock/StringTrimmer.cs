@@ -316,8 +316,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PathTextBlock
             var lastSegmentWidth = calcWidth(last);
             var rootSegmentWidth = calcWidth(root);
             var middleWidth = targetWidth - rootSegmentWidth - lastSegmentWidth;
-            // Except also removes duplicates and any middle segment equal to the root or last one.
-            var middleSegments = separatedSegments.Except(new[] { root, last }).ToList();
+            // The middle is every segment between the first and the last one, repeated names included.
+            var middleSegments = separatedSegments.Skip(1).Take(separatedSegments.Count - 2).ToList();
 
             if (middleWidth > 0 && middleSegments.Any())
             {
