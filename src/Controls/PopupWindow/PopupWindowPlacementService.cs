@@ -65,7 +65,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PopupWindow
                 return false;
 
             var windowId = WindowIdFactory.GetDefaultWindowId(popupWindow);
-            var workArea = screenService.GetScaledWorkArea().Size;
+            var workArea = screenService.GetScaledWorkArea();
 
             Tracer.TraceMethodStart($"Window {windowId}: " +
                                     $"WorkArea={screenService.WorkArea}, ScaledWorkArea={workArea}, " +
@@ -155,26 +155,26 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PopupWindow
 
         #region Вспомогательные методы
 
-        private double AdjustAlertPlacement(PopupWindow window, System.Windows.Size workArea)
+        private double AdjustAlertPlacement(PopupWindow window, System.Windows.Rect workArea)
         {
             // Places the window in the lower-right corner of the scaled work area, pulled inward
             // by its own offsets.
-            window.Left = workArea.Width - window.ActualWidth - window.OffsetLeft;
-            window.Top = workArea.Height - window.ActualHeight - window.OffsetTop;
+            window.Left = workArea.Right - window.ActualWidth - window.OffsetLeft;
+            window.Top = workArea.Bottom - window.ActualHeight - window.OffsetTop;
 
             return window.Top;
         }
 
-        private void AdjustBalloonPlacement(PopupWindow window, System.Windows.Size workArea)
+        private void AdjustBalloonPlacement(PopupWindow window, System.Windows.Rect workArea)
         {
-            window.Left = workArea.Width - window.ActualWidth - window.OffsetLeft;
+            window.Left = workArea.Right - window.ActualWidth - window.OffsetLeft;
             // The top is the lowest value among the corner position and the slots just above every
             // visible alert or notification, so a balloon never covers them. With none visible,
             // only the corner position remains, so Min never sees an empty sequence.
             window.Top = _popupWindowKindDictionary
                              .Where(kv => (kv.Value == PopupWindowKind.Alert || kv.Value == PopupWindowKind.UiCustomNotification) && kv.Key.IsVisible)
                              .Select(kv => kv.Key.Top - window.ActualHeight)
-                             .Concat(new[] { workArea.Height - window.ActualHeight })
+                             .Concat(new[] { workArea.Bottom - window.ActualHeight })
                              .Min() - window.OffsetTop;
 
             // The placement given here is remembered so a later lift can tell whether the window
@@ -183,15 +183,15 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PopupWindow
             _balloonWindowTopDictionary[window] = window.Top;
         }
 
-        private double AdjustUiCustomNotificationPlacement(PopupWindow window, System.Windows.Size workArea)
+        private double AdjustUiCustomNotificationPlacement(PopupWindow window, System.Windows.Rect workArea)
         {
-            window.Left = workArea.Width - window.ActualWidth - window.OffsetLeft;
+            window.Left = workArea.Right - window.ActualWidth - window.OffsetLeft;
             // Only visible alerts push a notification up; balloons and other notifications are not
             // taken into account.
             window.Top = _popupWindowKindDictionary
                              .Where(kv => kv.Value == PopupWindowKind.Alert && kv.Key.IsVisible)
                              .Select(kv => kv.Key.Top - window.ActualHeight)
-                             .Concat(new[] {workArea.Height - window.ActualHeight})
+                             .Concat(new[] {workArea.Bottom - window.ActualHeight})
                              .Min() - window.OffsetTop;
 
             _uiNotificationWindowLeftDictionary[window] = window.Left;
