@@ -55,11 +55,10 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.ToolTipDecorator
         {
             var height = ResizeTarget.Height + dragDeltaEventArgs.VerticalChange;
             var width = ResizeTarget.Width + dragDeltaEventArgs.HorizontalChange;
-            // Falls back to MinWidth when the rendered width plus the new width does not exceed
-            // MinWidth; e.g. ActualWidth 100, Width 100, drag -250 gives -50, 150 > MinWidth 0, so
-            // -50 would be kept.
-            width = (ResizeTarget.ActualWidth + width) > ResizeTarget.MinWidth ? width : ResizeTarget.MinWidth;
-            height = (ResizeTarget.ActualHeight + height) > ResizeTarget.MinHeight ? height : ResizeTarget.MinHeight;
+            // Falls back to MinWidth when the new width does not exceed MinWidth; e.g. Width 100
+            // and a drag of -250 gives -50, so MinWidth is used.
+            width = width > ResizeTarget.MinWidth ? width : ResizeTarget.MinWidth;
+            height = height > ResizeTarget.MinHeight ? height : ResizeTarget.MinHeight;
             ResizeTarget.Width = width;
             ResizeTarget.Height = height;
         }
