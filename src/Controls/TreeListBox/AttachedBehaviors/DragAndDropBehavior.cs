@@ -298,11 +298,12 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 		private void OnTreeListBoxPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			var treeListBox = (TreeListBox) sender;
+			// Cleared on every press, on a row or not, so a parked item from an earlier press is
+			// never applied.
+			treeListBox.Tag = null;
 			var listViewItem = GetListViewItem((DependencyObject) e.OriginalSource);
 			if (listViewItem == null) return;
 
-			// Cleared on every press so a parked item from an earlier press is never applied.
-			treeListBox.Tag = null;
 			_startPoint = e.GetPosition(treeListBox);
 
 			_canInitiateDrag = GetAllowDrag(listViewItem);
@@ -506,6 +507,10 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 				return;
 			}
 
+			// No DragLeave follows a drop, so the hover flag is cleared here, whether the drop is
+			// taken or ignored.
+			formElement.SetValue(IsMouseOverProperty, false);
+
 			var currentDataContext = (formElement.DataContext as TreeItem)?.Value;
 
 			if (currentDataContext == null)
@@ -540,7 +545,6 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 			if (methodInfo != null)
 			{
 				methodInfo.Invoke(currentDataContext, new[] {draggable});
-				formElement.SetValue(IsMouseOverProperty, false);
 			}
 		}
 
