@@ -45,9 +45,14 @@ public class GridTextCell : TextBlock
     }
     
     /// <summary>
-    /// Clearing on unload makes the next load treat the tooltip as automatic again.
+    /// Clearing an automatic tooltip on unload makes the next load treat it as automatic again; a
+    /// custom tooltip is kept for the next load.
     /// </summary>
-    private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs) => ToolTip = null;
+    private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
+    {
+        if (!_isCustomToolTip)
+            ToolTip = null;
+    }
 
     protected override void OnToolTipOpening(ToolTipEventArgs e)
     {
