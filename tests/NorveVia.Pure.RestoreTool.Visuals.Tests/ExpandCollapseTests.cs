@@ -106,6 +106,18 @@ public class ExpandCollapseTests
     }
 
     [Fact]
+    public void DetachingAProjectionLeavesTheCallersSortingSourceAttached()
+    {
+        var source = new SortingSource(NodeTreeModel.Sample());
+        var projection = new TreeListBoxProjection(source, true);
+        Assert.Equal("A,B", Rows(projection.Flatten<TreeItem>()));
+
+        projection.DetachFromSourceTreeModel();
+
+        Assert.False(source.IsDetached);
+    }
+
+    [Fact]
     public void CollapseModesSetTheInitialExpandState()
     {
         var tree = NodeTreeModel.Sample();
@@ -137,5 +149,27 @@ public class ExpandCollapseTests
         var applied = new TreeItemProjection(tree);
         applied.ApplyExpandedState(new Dictionary<object, bool>(), CollapseMode.OnlyFirstExpanded);
         Assert.Equal("A,A1,A2,B", Rows(applied.Flatten<TreeItem>()));
+    }
+
+    /// <summary>A host's model that sorts by itself; it notes whether it was detached from its source.</summary>
+    private sealed class SortingSource : ISortedTreeModel
+    {
+        public SortingSource(ITreeModel source) => SourceTreeModel = source;
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+
+        public ITreeModel SourceTreeModel { get; }
+
+        public bool IsDetached { get; private set; }
+
+        public System.Collections.IEnumerable Roots => SourceTreeModel.Roots;
+
+        public System.Collections.IEnumerable GetChildren(object parent) => SourceTreeModel.GetChildren(parent);
+
+        public void Sort(SortOptions sortOptions)
+        {
+        }
+
+        public void DetachFromSourceTreeModel() => IsDetached = true;
     }
 }

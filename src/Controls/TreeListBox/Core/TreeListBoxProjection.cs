@@ -190,7 +190,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core
 
     /// <summary>
     /// Detaches the stages in the order filter, item projection, projection, sort. Absent stages
-    /// are skipped; the item projection always exists.
+    /// are skipped; the item projection always exists. A source that already sorts is the
+    /// caller's model, not a stage built here, so it stays attached to its own source.
     /// </summary>
     public void DetachFromSourceTreeModel()
     {
@@ -206,7 +207,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core
         _projectionToDetachFrom.DetachFromSourceTreeModel();
       }
 
-      if( _sortedTreeModel != null )
+      if( _sortedTreeModel is AttachedSortedTreeModel )
       {
         _sortedTreeModel.DetachFromSourceTreeModel();
       }
