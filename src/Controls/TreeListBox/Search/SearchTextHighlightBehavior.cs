@@ -64,14 +64,15 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
         {
             var textBlock = (TextBlock)d;
                 
-            UpdateRunsAsync(textBlock, GetText(textBlock), args.NewValue as string);
+            // A null text is treated as empty here too, as in TextChangedCallback.
+            UpdateRunsAsync(textBlock, GetText(textBlock) ?? string.Empty, args.NewValue as string);
         }
 
         private static void TextBackgroundChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
             var textBlock = (TextBlock)d;
 
-            UpdateRunsAsync(textBlock, GetText(textBlock), GetHighlightText(textBlock));
+            UpdateRunsAsync(textBlock, GetText(textBlock) ?? string.Empty, GetHighlightText(textBlock));
         }
 
         private static void UpdateRunsAsync(TextBlock textBlock, string text, string highlightText)
