@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.Linq;
 using NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel;
+using NorveVia.UI.Core.Collections;
 using Xunit;
 
 namespace NorveVia.Pure.RestoreTool.Visuals.Tests;
@@ -53,6 +54,19 @@ public class TreeModelTests
 
         tree.Roots.Add(new Node("C"));
         Assert.Equal("a,b,c", Names.Of(names.Roots));
+    }
+
+    [Fact]
+    public void ASelectProjectionIsFilledAgainWhenItsSourceResetsWithItems()
+    {
+        var source = new BulkObservableCollection<Node> { new Node("A"), new Node("B") };
+        var names = new CollectionSelectProjection<Node, string>(source, n => n.Name);
+
+        source.Reset(new[] { new Node("C"), new Node("D"), new Node("E") });
+        Assert.Equal("C,D,E", Names.Of(names));
+
+        source.RemoveAt(1);
+        Assert.Equal("C,E", Names.Of(names));
     }
 
     [Fact]

@@ -99,12 +99,13 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // Reset only empties the list. Items still in the source after the reset are
-                    // not added again.
+                    // Reset empties the list, then fills it again from the items the source still
+                    // holds.
                     while (Items.Count > 0)
                     {
                         Items.RemoveAt(0);
                     }
+                    InsertRange(0, ((IEnumerable)_collection!).Cast<TIn>());
                     break;
                 default:
                     // Replace and Move are not handled and throw.
