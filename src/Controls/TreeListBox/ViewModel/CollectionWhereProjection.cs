@@ -115,7 +115,12 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
                     OnItemsRemoved(e.OldItems!, e.OldStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
-                    // Everything is rebuilt from the current contents of the source.
+                    // Everything is rebuilt from the current contents of the source, after the
+                    // handlers on the old items are removed.
+                    foreach (var item in _itemIndexDictionary.Keys.OfType<INotifyPropertyChanged>())
+                    {
+                        item.PropertyChanged -= _itemPropertyChangedHandler;
+                    }
                     _projectedIndexList.Clear();
                     _itemIndexDictionary.Clear();
                     Items.Clear();
