@@ -94,6 +94,22 @@ public class TreeModelTests
     }
 
     [Fact]
+    public void ShiftUpFollowsMovesReplacesAndClearsOfAChildCollection()
+    {
+        var tree = NodeTreeModel.Sample();
+        var shiftedUp = tree.ShiftUp();
+        var children = tree.Find("A").Children;
+        tree.Find("B").Children.Add(new Node("B1"));
+
+        children.Move(0, 1);
+        children[0] = new Node("A9");
+        Assert.Equal("A9,A1,B1", Names.Of(shiftedUp.Roots));
+
+        children.Clear();
+        Assert.Equal("B1", Names.Of(shiftedUp.Roots));
+    }
+
+    [Fact]
     public void SearchFindsThePathToANodeAndNothingForAStranger()
     {
         var tree = NodeTreeModel.Sample();

@@ -23,6 +23,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
             var children = treeModel.Roots.Cast<object>().Select(treeModel.GetChildren);
             foreach (var child in children)
             {
+                _children.Add(child);
                 foreach (var item in child.Cast<object>())
                 {
                     // Children of all roots are concatenated in root order.
@@ -59,14 +60,17 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
 
         private void OnChildrenCollectionChanged(object sender, NotifyCollectionChangedEventArgs eventArgs)
         {
+            // The sender's items stand in the roots after the items of the child collections
+            // before it.
+            var offset = _children.TakeWhile(child => child != sender).Sum(child => child.Cast<object>().Count());
             switch (eventArgs.Action)
             {
                 case NotifyCollectionChangedAction.Add:
+                    var index = offset + eventArgs.NewStartingIndex;
                     foreach (var newItem in eventArgs.NewItems.Cast<object>())
                     {
-                        // New items are appended at the end, not at the matching position, so
-                        // order can drift from the source.
-                        _roots.Add(newItem);
+                        // New items go to the place they have among the children of their root.
+                        _roots.Insert(index++, newItem);
                     }
 
                     break;
@@ -80,12 +84,27 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
 
                     break;
                 default:
-                    throw new NotSupportedException();
+                    // Replace, Move and Reset: the sender's part of the roots is filled again from
+                    // its current items.
+                    var count = _roots.Count - offset -
+                                _children.SkipWhile(child => child != sender).Skip(1).Sum(child => child.Cast<object>().Count());
+                    for (var i = 0; i < count; i++)
+                    {
+                        _roots.RemoveAt(offset);
+                    }
+
+                    foreach (var item in ((IEnumerable)sender).Cast<object>())
+                    {
+                        _roots.Insert(offset++, item);
+                    }
+
+                    break;
             }
         }
 
         private readonly NotifyCollectionChangedEventHandler _onChildrenCollectionChangedHandler;
         private readonly ITreeModel _treeModel;
+        private readonly List<IEnumerable> _children = new List<IEnumerable>();
         private readonly ObservableCollection<object> _roots = new ObservableCollection<object>();
     }
 }
