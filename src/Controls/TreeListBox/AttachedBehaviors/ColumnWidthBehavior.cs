@@ -99,6 +99,13 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
         public static readonly DependencyProperty WidthProperty =
             DependencyProperty.RegisterAttached("Width", typeof(GridLength), typeof(ColumnWidthBehavior));
 
+        /// <summary>
+        /// Set on a list view once its content-sized columns follow the item generator, so later
+        /// recalculations do not subscribe again.
+        /// </summary>
+        private static readonly DependencyProperty IsFollowingGeneratorProperty =
+            DependencyProperty.RegisterAttached("IsFollowingGenerator", typeof(bool), typeof(ColumnWidthBehavior));
+
         public static bool GetIsEnabled(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsEnabledProperty);
@@ -145,14 +152,24 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             if (null == listView) return;
 
             // Setup waits for Loaded because it needs the ScrollViewer, the presenter and the
-            // parent TreeListBox from the visual tree.
-            listView.Loaded += (s, args) =>
+            // parent TreeListBox from the visual tree. It runs on the first Loaded after the flag
+            // is set, and not at all once the flag is cleared before that.
+            listView.Loaded -= OnListViewLoaded;
+            if ((bool)e.NewValue)
             {
-                var listViewInner = (ListView)s;
+                listView.Loaded += OnListViewLoaded;
+            }
+        }
 
-                InitColumnsMinWindth(listViewInner);
-                InitColumnsRelativeSize(listViewInner);
-            };
+        private static void OnListViewLoaded(object s, RoutedEventArgs args)
+        {
+            var listViewInner = (ListView)s;
+            // The handlers added below stay for the life of the list view, so a later Loaded adds
+            // no second set.
+            listViewInner.Loaded -= OnListViewLoaded;
+
+            InitColumnsMinWindth(listViewInner);
+            InitColumnsRelativeSize(listViewInner);
         }
 
         private static void InitColumnsMinWindth(ListView listView)
@@ -297,6 +314,14 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
         {
             var itmPresenter = listView.FindVisualChild<ItemsPresenter>();
             var generator = listView.ItemContainerGenerator;
+
+            // Every recalculation queues a width pass; only the first one subscribes.
+            if ((bool)listView.GetValue(IsFollowingGeneratorProperty))
+            {
+                Executers.InUiAsync(() => ApplyColWidth(itmPresenter, gridView));
+                return;
+            }
+            listView.SetValue(IsFollowingGeneratorProperty, true);
 
             #region Set Width
             // Generator status can change many times in a burst. The 50 ms throttle folds these
