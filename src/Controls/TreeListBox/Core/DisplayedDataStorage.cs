@@ -28,9 +28,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
       _valuablePropertyNames = valuablePropertyNames.Where(v => !string.IsNullOrWhiteSpace(v))
                                                     .Concat(valueBindings.Select(GetPropertyName).Distinct())
                                                     .ToList();
-      // ToDictionary throws on a duplicate path, so two bindings on the same path may not both
-      // carry a converter.
-      _valueConverters = valueBindings.Where(b => b.Converter != null).ToDictionary(GetPropertyName, GetConverter);
+      // One value is kept per path, so where several bindings on the same path carry a converter,
+      // the first one's converter is used.
+      _valueConverters = valueBindings.Where(b => b.Converter != null).GroupBy(GetPropertyName).ToDictionary(g => g.Key, g => GetConverter(g.First()));
     }
 
     public IEnumerable<string> GetFilterValues(object obj, ICollection<string> interestingPropertyNames) {
