@@ -146,6 +146,10 @@ public class ExpandCollapseTests
         source.ReplicateExpandedState(replica, CollapseMode.None);
         Assert.Equal("A,A1,A2,B", Rows(replica.Flatten<TreeItem>()));
 
+        var larger = new TreeItemProjection(new NodeTreeModel(tree.Roots.Append(new Node("C", new Node("C1"))).ToArray()));
+        source.ReplicateExpandedState(larger, CollapseMode.None);
+        Assert.Equal("A,A1,A2,B,C", Rows(larger.Flatten<TreeItem>()));
+
         var applied = new TreeItemProjection(tree);
         applied.ApplyExpandedState(new Dictionary<object, bool>(), CollapseMode.OnlyFirstExpanded);
         Assert.Equal("A,A1,A2,B", Rows(applied.Flatten<TreeItem>()));

@@ -159,9 +159,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core
                     continue;
                 }
 
-                // None has no case here, so it throws as soon as an item has no recorded state.
                 switch (collapseMode)
                 {
+                    case CollapseMode.None:
+                        break;
+
                     case CollapseMode.AllExpanded:
                         treeItem.IsExpanded = true;
                         break;
