@@ -34,14 +34,14 @@ public class EmailCompletionTests
     }
 
     [Fact]
-    public void ADomainTypedInAnotherCaseStaysListedWithNoSuggestion()
+    public void ADomainTypedInAnotherCaseIsCompleted()
     {
         var provider = new EmailCompletionProvider();
 
         provider.UpdateCompletions("ann@G");
 
         var gmail = Assert.Single(provider.AutoCompletions);
-        Assert.Equal(string.Empty, gmail.Suggestion);
+        Assert.Equal("mail.com", gmail.Suggestion);
     }
 
     [Fact]

@@ -131,9 +131,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
             else
             {
                 var endOfInput = '@' + splitted.Last();
-                // Case-sensitive, unlike IsDomainSuggested: "ann@G" passes the filter for
-                // "@gmail.com" but lands in the branch below, with an empty suggestion.
-                if (domain.StartsWith(endOfInput))
+                // Ignores case, as IsDomainSuggested does: "ann@G" is completed to "ann@Gmail.com".
+                if (domain.StartsWith(endOfInput, StringComparison.OrdinalIgnoreCase))
                 {
                     var suggestion = domain.Remove(0, endOfInput.Length);
                     completion.UpdateSuggestion(input, domain, suggestion);
