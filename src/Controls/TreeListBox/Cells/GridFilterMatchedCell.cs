@@ -2,6 +2,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Cells;
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -134,17 +135,20 @@ public class GridFilterMatchedCell : GridTextCell
         Span span = new Span { FontWeight = FontWeights.SemiBold };
         // The search is case-insensitive in the current culture, so the highlighted run keeps the
         // value's own casing. For "abcABC" with filter "bc", the runs are "a", [bc], "A", [BC],
-        // "".
-        int pos = text.IndexOf(textToHighlight, StringComparison.CurrentCultureIgnoreCase);
+        // "". A match is as long as it is in the value, which may differ from the filter's length;
+        // a match of no characters, as for a filter of ignorable characters, ends the search.
+        var compareInfo = CultureInfo.CurrentCulture.CompareInfo;
+        int pos = compareInfo.IndexOf(text, textToHighlight, CompareOptions.IgnoreCase, out var matchLength);
         int startPos = 0;
-        while (pos > -1)
+        while (pos > -1 && matchLength > 0)
         {
             span.Inlines.Add(CreateDefaultInline(text.Substring(startPos, pos - startPos)));
-            span.Inlines.Add(CreateHighligntedInline(text.Substring(pos, textToHighlight.Length), highlightedTextBrush));
+            span.Inlines.Add(CreateHighligntedInline(text.Substring(pos, matchLength), highlightedTextBrush));
             // The search resumes after the whole match, so occurrences never overlap: "aaa" with
             // "aa" highlights only the first two characters.
-            startPos = pos + textToHighlight.Length;
-            pos = text.IndexOf(textToHighlight, startPos, StringComparison.CurrentCultureIgnoreCase);
+            startPos = pos + matchLength;
+            pos = compareInfo.IndexOf(text.AsSpan(startPos), textToHighlight, CompareOptions.IgnoreCase, out matchLength);
+            pos = pos > -1 ? pos + startPos : pos;
         }
         
         // The trailing run is always added, even when it is empty, and it holds the whole text

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -25,18 +27,22 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
             textBlock.Inlines.Clear();
 
             // The search ignores case, so a cased match from the caller still finds other casings.
-            var searchTextIndex = displayText.IndexOf(textToHighlight, System.StringComparison.CurrentCultureIgnoreCase);
+            // A match is as long as it is in the text, which may differ from the searched length;
+            // a match of no characters, as for ignorable characters, ends the search.
+            var compareInfo = CultureInfo.CurrentCulture.CompareInfo;
+            var searchTextIndex = compareInfo.IndexOf(displayText, textToHighlight, CompareOptions.IgnoreCase, out var matchLength);
 
             var currentTextIndex = 0;
-            while (searchTextIndex > -1)
+            while (searchTextIndex > -1 && matchLength > 0)
             {
                 textBlock.Inlines.Add(CreateDefaultInline(displayText.Substring(currentTextIndex, searchTextIndex - currentTextIndex)));
-                textBlock.Inlines.Add(CreateHighligntedInline(displayText.Substring(searchTextIndex, textToHighlight.Length), textBackgroundBrush));
+                textBlock.Inlines.Add(CreateHighligntedInline(displayText.Substring(searchTextIndex, matchLength), textBackgroundBrush));
 
                 // Searching continues after the match, so matches do not overlap; for "aaa" and
                 // "aa" only the first two characters are highlighted.
-                currentTextIndex = searchTextIndex + textToHighlight.Length;
-                searchTextIndex = displayText.IndexOf(textToHighlight, currentTextIndex, System.StringComparison.CurrentCultureIgnoreCase);
+                currentTextIndex = searchTextIndex + matchLength;
+                searchTextIndex = compareInfo.IndexOf(displayText.AsSpan(currentTextIndex), textToHighlight, CompareOptions.IgnoreCase, out matchLength);
+                searchTextIndex = searchTextIndex > -1 ? searchTextIndex + currentTextIndex : searchTextIndex;
             }
 
             // The tail after the last match is added even when it is empty.
