@@ -75,6 +75,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
         public AutoCompleteTextBox()
         {
             Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
         }
 
         public string Text
@@ -160,18 +161,28 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
 
         /// <summary>
         /// The popup does not follow its owner window, so the list is closed when the window moves
-        /// or loses activation. The lambdas are never removed, and each Loaded event adds another
-        /// pair.
+        /// or loses activation. The handlers are removed again on Unloaded.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
-            if (window != null)
+            _window = Window.GetWindow(this);
+            if (_window != null)
             {
-                window.Deactivated += (_, _) => IsDropDownOpen = false;
-                window.LocationChanged += (_, _) => IsDropDownOpen = false;
+                _window.Deactivated += CloseDropDown;
+                _window.LocationChanged += CloseDropDown;
             }
         }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            if (_window != null)
+            {
+                _window.Deactivated -= CloseDropDown;
+                _window.LocationChanged -= CloseDropDown;
+            }
+        }
+
+        private void CloseDropDown(object sender, EventArgs e) => IsDropDownOpen = false;
 
         /// <summary>
         /// Handles the click on the tunnelling pass and marks it handled, so the list box never
@@ -306,6 +317,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AutoCompleteTextBox
 
         private TextBox _textBox;
         private ListBox _listBox;
+        private Window _window;
 
         private const string PART_TextBox = "PART_TextBox";
         private const string PART_ListBox = "PART_ListBox";
