@@ -106,6 +106,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PathTextBlock
         public static readonly DependencyProperty IsTrimmedProperty =
             DependencyProperty.Register("IsTrimmed", typeof(bool), typeof(PathTextBlock));
 
+        /// <summary>
+        /// Обработчик изменения размера, который обрезает текущий путь.
+        /// </summary>
+        private SizeChangedEventHandler _sizeChangedHandler;
+
         #endregion Свойства зависимости
 
         #region Методы
@@ -146,9 +151,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PathTextBlock
             // itself.
             pathInline.SetBinding(TextProperty, bindingExpression.ParentBindingBase);
 
-            // Each size change trims again for the new width. The handler is added on every Load,
-            // so reloading the control adds further handlers.
-            SizeChanged += (o, e) => pathInline.CoerceValue(TextProperty);
+            // Each size change trims again for the new width. The handler of the last Load
+            // replaces the one before, so only the current inline is trimmed.
+            SizeChanged -= _sizeChangedHandler;
+            _sizeChangedHandler = (o, e) => pathInline.CoerceValue(TextProperty);
+            SizeChanged += _sizeChangedHandler;
         }
 
         private void NavigateToFullPath()
