@@ -44,14 +44,20 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             };
 
             // Row containers exist only once the tree is loaded, so the change is applied now or
-            // deferred to the Loaded event.
+            // deferred to the next Loaded event, once.
             if (tree.IsLoaded)
             {
                 enableDisableAction(tree);
             }
             else
             {
-                tree.Loaded += (s, __) => enableDisableAction((TreeListBox)s);
+                RoutedEventHandler onLoaded = null;
+                onLoaded = (s, __) =>
+                {
+                    tree.Loaded -= onLoaded;
+                    enableDisableAction((TreeListBox)s);
+                };
+                tree.Loaded += onLoaded;
             }
         }
 
