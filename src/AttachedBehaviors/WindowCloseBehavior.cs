@@ -352,9 +352,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.AttachedBehaviors
 			}
 		}
 
-		private static void CustomCloseCommand(DependencyObject window, CancelEventArgs args)
+		private static void CustomCloseCommand(DependencyObject element, CancelEventArgs args)
 		{
-			window
+			element
 				.Optional()
 				.Lift(GetOnClosing)
 				.If(c => c.CanExecute(null))

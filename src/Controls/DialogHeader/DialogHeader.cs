@@ -63,7 +63,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.DialogHeader
         /// <summary>
         /// The handler is kept in a field so the same delegate instance can be removed on unload.
         /// </summary>
-        private readonly RoutedEventHandler _searchEh;
+        private readonly RoutedEventHandler _searchShortcutHandler;
         private Button _searchButton;
         private Search _searchTextBox;
         private TextBlock _descriptionTextBlock;
@@ -78,21 +78,21 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.DialogHeader
 
         public DialogHeader()
         {
-            _searchEh = (sender, args) => ShowSearchBox();
+            _searchShortcutHandler = (sender, args) => ShowSearchBox();
 
             // The window is only available once the header is loaded, so the shortcut handler is
             // attached then.
             this.WhenLoaded(() =>
             {
                 _window = this.GetWindow();
-                _window?.AddHandler(WindowShortcutBehavior.ShortcutEvent, _searchEh);
+                _window?.AddHandler(WindowShortcutBehavior.ShortcutEvent, _searchShortcutHandler);
             });
 
             this.WhenUnloaded(() =>
             {
                 // Detaching avoids the window holding the header alive and firing shortcuts for an
                 // unloaded header.
-                _window?.RemoveHandler(WindowShortcutBehavior.ShortcutEvent, _searchEh);
+                _window?.RemoveHandler(WindowShortcutBehavior.ShortcutEvent, _searchShortcutHandler);
             });
         }
 

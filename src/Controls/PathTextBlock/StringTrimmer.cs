@@ -227,11 +227,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PathTextBlock
 
             // Only the first "//" splits the text; everything from it onward is the part kept
             // intact when space allows.
-            var tabSeparatorIndex = text.IndexOf("//", StringComparison.Ordinal);
-            if (tabSeparatorIndex >= 0)
+            var querySeparatorIndex = text.IndexOf("//", StringComparison.Ordinal);
+            if (querySeparatorIndex >= 0)
             {
-                emailPart = text.Substring(0, tabSeparatorIndex);
-                queryPart = text.Substring(tabSeparatorIndex);
+                emailPart = text.Substring(0, querySeparatorIndex);
+                queryPart = text.Substring(querySeparatorIndex);
             }
 
             var queryPartWidth = calcWidth(queryPart);

@@ -88,8 +88,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.PopupWindow
                     AdjustBalloonPlacement(popupWindow, workArea);
                     break;
                 case PopupWindowKind.UiCustomNotification:
-                    var left = AdjustUiCustomNotificationPlacement(popupWindow, workArea);
-                    LiftBalloonWindows(left);
+                    var notificationTop = AdjustUiCustomNotificationPlacement(popupWindow, workArea);
+                    LiftBalloonWindows(notificationTop);
                     break;
                 case PopupWindowKind.None:
                 default:

@@ -60,10 +60,10 @@ public class WindowFrame : ContentControl
 
         // An element not yet in a window has no host, so the value is not copied and is not copied
         // again later.
-        Window partialWindow = Window.GetWindow(d);
-        if (partialWindow is not null)
+        Window hostWindow = Window.GetWindow(d);
+        if (hostWindow is not null)
         {
-            SetShowHelpButton(partialWindow, (bool)e.NewValue);
+            SetShowHelpButton(hostWindow, (bool)e.NewValue);
         }
     }
 

@@ -102,17 +102,17 @@ public class NumberToBytesStringConverter : ValueConverterMarkupExtension<Number
     /// </summary>
     private NumberOfBytesConversionUnit DetectSuitableUnits(double size)
     {
-        double cSize = size;
+        double scaledSize = size;
         NumberOfBytesConversionUnit conversionUnit = NumberOfBytesConversionUnit.Byte;
 
         foreach (var digitGroup in _digitGroupPows)
         {
             conversionUnit = digitGroup.Key;
-            if (cSize < DigitGroupSize)
+            if (scaledSize < DigitGroupSize)
             {
                 break;
             }
-            cSize /= DigitGroupSize;
+            scaledSize /= DigitGroupSize;
         }
 
         // Sizes under 1 KB are shown as fractional KB unless NoFraction is set; for example, 512

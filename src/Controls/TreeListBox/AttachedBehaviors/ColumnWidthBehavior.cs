@@ -163,13 +163,13 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
         private static void OnListViewLoaded(object s, RoutedEventArgs args)
         {
-            var listViewInner = (ListView)s;
+            var listView = (ListView)s;
             // The handlers added below stay for the life of the list view, so a later Loaded adds
             // no second set.
-            listViewInner.Loaded -= OnListViewLoaded;
+            listView.Loaded -= OnListViewLoaded;
 
-            InitColumnsMinWindth(listViewInner);
-            InitColumnsRelativeSize(listViewInner);
+            InitColumnsMinWindth(listView);
+            InitColumnsRelativeSize(listView);
         }
 
         private static void InitColumnsMinWindth(ListView listView)
@@ -280,8 +280,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
             // Star, auto and absolute widths are resolved here. Each result is then raised to the
             // column's MinWidth.
-            var univerColumns = gridView.Columns.Where((c) => !(GetAutoWidthSizeFromContent(c))).ToList();
-            foreach (var column in univerColumns)
+            var widthSizedColumns = gridView.Columns.Where((c) => !(GetAutoWidthSizeFromContent(c))).ToList();
+            foreach (var column in widthSizedColumns)
             {
                 uint minWidth = GetMinWidth(column);
                 GridLength width = GetWidth(column);
@@ -312,13 +312,13 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
         private static void SetColumnAutoAdjustFromContent(ListView listView, GridView gridView)
         {
-            var itmPresenter = listView.FindVisualChild<ItemsPresenter>();
+            var itemsPresenter = listView.FindVisualChild<ItemsPresenter>();
             var generator = listView.ItemContainerGenerator;
 
             // Every recalculation queues a width pass; only the first one subscribes.
             if ((bool)listView.GetValue(IsFollowingGeneratorProperty))
             {
-                Executers.InUiAsync(() => ApplyColWidth(itmPresenter, gridView));
+                Executers.InUiAsync(() => ApplyColWidth(itemsPresenter, gridView));
                 return;
             }
             listView.SetValue(IsFollowingGeneratorProperty, true);
@@ -328,19 +328,19 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             // into one width pass.
             var throttle = new UiEventThrottle(() =>
             {
-                Executers.InUiAsync(() => ApplyColWidth(itmPresenter, gridView));
+                Executers.InUiAsync(() => ApplyColWidth(itemsPresenter, gridView));
             }, TimeSpan.FromMilliseconds(50));
 
-            EventHandler onStatusChanged = (b, c) =>
+            EventHandler onStatusChanged = (_, _) =>
             {
                 if (generator.Status == GeneratorStatus.ContainersGenerated)
                 {
                     throttle.Update();
                 }
             };
-            ItemsChangedEventHandler onItemsChanged = (b, c) =>
+            ItemsChangedEventHandler onItemsChanged = (_, _) =>
             {
-                Executers.InUiAsync(() => ApplyColWidth(itmPresenter, gridView));
+                Executers.InUiAsync(() => ApplyColWidth(itemsPresenter, gridView));
             };
             generator.StatusChanged += onStatusChanged;
             generator.ItemsChanged += onItemsChanged;
@@ -348,7 +348,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             RoutedEventHandler unsubscribe = null;
             // Handlers are removed before they are added again. This way a Loaded after an
             // Unloaded, or a repeated Loaded, leaves exactly one subscription of each.
-            RoutedEventHandler resubscribe = (b, c) =>
+            RoutedEventHandler resubscribe = (_, _) =>
             {
                 // Re-subscribe
                 generator.StatusChanged -= onStatusChanged;
@@ -359,7 +359,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
                 generator.ItemsChanged += onItemsChanged;
                 listView.Unloaded += unsubscribe;
             };
-            unsubscribe = (b, c) =>
+            unsubscribe = (_, _) =>
             {
                 generator.StatusChanged -= onStatusChanged;
                 generator.ItemsChanged -= onItemsChanged;
@@ -369,15 +369,15 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             listView.Unloaded += unsubscribe;
             listView.Loaded += resubscribe;
             // The first pass is queued on the UI thread so it runs after the current layout work.
-            Executers.InUiAsync(() => ApplyColWidth(itmPresenter, gridView));
+            Executers.InUiAsync(() => ApplyColWidth(itemsPresenter, gridView));
             #endregion
         }
 
-        static void ApplyColWidth(ItemsPresenter itmPresenter, GridView gridView)
+        static void ApplyColWidth(ItemsPresenter itemsPresenter, GridView gridView)
         {
             // Only items that are already realized are measured, so rows that are virtualized away
             // do not count.
-            var items = new FastListViewItemFounder().Find(itmPresenter).ToArray();
+            var items = new FastListViewItemFounder().Find(itemsPresenter).ToArray();
             if (!items.Any()) return;
 
             // Each row's extent is the text cell's offset inside the row, plus its width, plus two

@@ -416,9 +416,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 			// payload is their Value, not the TreeItem.
 			foreach (var item in listBox.SelectedItems.Cast<TreeItem>())
 			{
-				var obj = listBox.ItemContainerGenerator.ContainerFromItem(item);
+				var container = listBox.ItemContainerGenerator.ContainerFromItem(item);
 
-				if (obj == null || !GetAllowDrag(obj))
+				if (container == null || !GetAllowDrag(container))
 				{
 					continue;
 				}
@@ -426,10 +426,10 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 				// Dragged containers stop accepting drops so items cannot land on themselves.
 				// Setting false runs OnAllowDropChanged, which detaches their drop behavior, and
 				// only these containers are switched back on afterwards.
-				if (obj.GetValue(AllowDropProperty).Equals(true))
+				if (container.GetValue(AllowDropProperty).Equals(true))
 				{
-					obj.SetValue(AllowDropProperty, false);
-					dragableObjects.Add(obj);
+					container.SetValue(AllowDropProperty, false);
+					dragableObjects.Add(container);
 				}
 
 				draggedData.Add(item.Value);

@@ -76,7 +76,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             // The command holds the tree only weakly, so the binding's closure does not keep the
             // tree alive by itself.
             var weakTree = new WeakReference(tree);
-            var copyAction = new DelegateCommand(() =>
+            var copyCommand = new DelegateCommand(() =>
             {
                 if (weakTree.IsAlive)
                 {
@@ -84,7 +84,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
                 }
             });
 
-            tree.InputBindings.Add(new InputBinding(copyAction,
+            tree.InputBindings.Add(new InputBinding(copyCommand,
                                                     new KeyGesture(Key.C,
                                                     ModifierKeys.Control)));
         }

@@ -101,19 +101,19 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Cells
     /// </summary>
     private static void SyncSelection( GridCheckCell cell )
     {
-      var cb = cell.FindVisualChild<CheckBox>();
-      if( cb != null )
+      var checkBox = cell.FindVisualChild<CheckBox>();
+      if( checkBox != null )
       {
         var row = cell.FindVisualParent<ListViewItem>();
 
-        cb.Checked += (_, __) =>
+        checkBox.Checked += (_, __) =>
         {
           if( row != null )
           {
             if( !row.IsSelected ) row.IsSelected = true;
           }
         };
-        cb.Unchecked += (_, __) =>
+        checkBox.Unchecked += (_, __) =>
         {
           if( row != null )
           {

@@ -157,8 +157,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
         c.CollectionChanged += _collectionChangedEventHandler;
       }
 
-      foreach (object items in collection) {
-        SubscribeToPropertyChangedEvent(items);
+      foreach (object item in collection) {
+        SubscribeToPropertyChangedEvent(item);
       }
     }
 
@@ -168,8 +168,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
         c.CollectionChanged -= _collectionChangedEventHandler;
       }
 
-      foreach (object items in collection) {
-        UnsubscribeFromPropertyChangedEvent(items);
+      foreach (object item in collection) {
+        UnsubscribeFromPropertyChangedEvent(item);
       }
     }
 

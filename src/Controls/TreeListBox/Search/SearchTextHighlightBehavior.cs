@@ -57,7 +57,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
 
             // A null text is treated as empty so the later search and substring calls get a
             // string.
-            UpdateRunsAsync(textBlock, args.NewValue as string ?? string.Empty, GetHighlightText(textBlock));
+            UpdateRuns(textBlock, args.NewValue as string ?? string.Empty, GetHighlightText(textBlock));
         }
 
         private static void HighlightTextChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs args)
@@ -65,17 +65,17 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
             var textBlock = (TextBlock)d;
                 
             // A null text is treated as empty here too, as in TextChangedCallback.
-            UpdateRunsAsync(textBlock, GetText(textBlock) ?? string.Empty, args.NewValue as string);
+            UpdateRuns(textBlock, GetText(textBlock) ?? string.Empty, args.NewValue as string);
         }
 
         private static void TextBackgroundChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
             var textBlock = (TextBlock)d;
 
-            UpdateRunsAsync(textBlock, GetText(textBlock) ?? string.Empty, GetHighlightText(textBlock));
+            UpdateRuns(textBlock, GetText(textBlock) ?? string.Empty, GetHighlightText(textBlock));
         }
 
-        private static void UpdateRunsAsync(TextBlock textBlock, string text, string highlightText)
+        private static void UpdateRuns(TextBlock textBlock, string text, string highlightText)
         {
             // Setting Text replaces any highlighted runs from the last pass before new
             // highlighting is applied.

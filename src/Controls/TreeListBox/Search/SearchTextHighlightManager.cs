@@ -60,7 +60,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
                 
             Executers.InUiAsync(() =>
             {
-                var textBlocks = FindVisualChild<TextBlock>(_treeListBox.ItemsControl);
+                var textBlocks = FindAllVisualChildren<TextBlock>(_treeListBox.ItemsControl);
                 textBlocks.ForEach(tb => SetTextHighlighting(tb, _searchText));
             }, UpdateDispatcherPriority);
         }
@@ -124,7 +124,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
         /// <summary>
         /// Find instanse of all childs of <typeparamref name="T"/> in the visual tree. Note that it's a recurcive method.
         /// </summary>
-        private List<T> FindVisualChild<T>(DependencyObject depObj) where T : DependencyObject
+        private List<T> FindAllVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
         {
             var foundedItems = new List<T>();
 
@@ -141,7 +141,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
                     foundedItems.Add(item);
                 }
 
-                var foundedItem = FindVisualChild<T>(child);
+                var foundedItem = FindAllVisualChildren<T>(child);
                 // The recursion returns a list even when nothing is found.
                 if (foundedItem != null && foundedItem.Any())
                 {

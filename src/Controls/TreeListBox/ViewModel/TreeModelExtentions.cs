@@ -215,10 +215,10 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel {
 
             // The comparer receives the sort options as context, and sorting happens once here.
             // Later re-sorts go through the returned model.
-            var sortedTreeModelByRank=new SortedTreeModel(treeModel,contextDependentComparer);
-            sortedTreeModelByRank.Sort(sortOptions);
+            var sortedTreeModel=new SortedTreeModel(treeModel,contextDependentComparer);
+            sortedTreeModel.Sort(sortOptions);
 
-            return sortedTreeModelByRank;
+            return sortedTreeModel;
         }
 
         /// <summary>
