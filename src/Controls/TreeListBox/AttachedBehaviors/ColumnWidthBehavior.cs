@@ -21,7 +21,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
         /// appear. It skips their contents and any later siblings' subtrees, which keeps the walk
         /// short for large lists.
         /// </summary>
-        private sealed class FastListViewItemFounder
+        private sealed class FastListViewItemFinder
         {
             /// <summary>
             /// The flag is shared across recursion levels, so one instance must serve one walk at a
@@ -39,7 +39,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
             private System.Collections.Generic.IEnumerable<T> FindImp<T>(DependencyObject dependencyObject) where T : DependencyObject
             {
-                bool finded = false;
+                bool found = false;
                 for (int i = 0; i < VisualTreeHelper.GetChildrenCount(dependencyObject); ++i)
                 {
                     if (_needBreak)
@@ -49,14 +49,14 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
                     if (child is T)
                     {
-                        finded = true;
+                        found = true;
                         yield return (T)child;
                     }
 
                     // Как только нашли T - вернётся на уровень выше.
                     // И далее на том же и вышерасположенных уровнях - только break - без дополнительных проверок на визуал
 
-                    if (!finded)
+                    if (!found)
                     {
                         foreach (T childOfChild in FindImp<T>(child))
                         {
@@ -67,7 +67,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 
                 // After this level yields its items, every caller up the chain stops at its next
                 // child.
-                if (finded)
+                if (found)
                     _needBreak = true;
             }
         }
@@ -168,11 +168,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
             // no second set.
             listView.Loaded -= OnListViewLoaded;
 
-            InitColumnsMinWindth(listView);
+            InitColumnsMinWidth(listView);
             InitColumnsRelativeSize(listView);
         }
 
-        private static void InitColumnsMinWindth(ListView listView)
+        private static void InitColumnsMinWidth(ListView listView)
         {
             // handledEventsToo is true, so the clamp still runs when the header has already marked
             // the drag as handled.
@@ -377,7 +377,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
         {
             // Only items that are already realized are measured, so rows that are virtualized away
             // do not count.
-            var items = new FastListViewItemFounder().Find(itemsPresenter).ToArray();
+            var items = new FastListViewItemFinder().Find(itemsPresenter).ToArray();
             if (!items.Any()) return;
 
             // Each row's extent is the text cell's offset inside the row, plus its width, plus two

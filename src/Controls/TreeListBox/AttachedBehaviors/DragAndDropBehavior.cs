@@ -476,7 +476,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 		private bool HasCursorLeftDragThreshold(
 			TreeListBox treeListBox,
 			ListViewItem listViewItem,
-			Point mousePosistion)
+			Point mousePosition)
 		{
 			var bounds = VisualTreeHelper.GetDescendantBounds(listViewItem);
 			// Example, if both minimum drag distances are 4: a press 2 px below the item's top
@@ -497,7 +497,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.AttachedBehavio
 			area.Inflate(-1, -1);
 
 			// Containment excludes the bottom and right edges
-			return !area.Contains(mousePosistion);
+			return !area.Contains(mousePosition);
 		}
 
 		private static void OnDrop(object sender, DragEventArgs e)

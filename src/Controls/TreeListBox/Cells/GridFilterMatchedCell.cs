@@ -143,7 +143,7 @@ public class GridFilterMatchedCell : GridTextCell
         while (pos > -1 && matchLength > 0)
         {
             span.Inlines.Add(CreateDefaultInline(text.Substring(startPos, pos - startPos)));
-            span.Inlines.Add(CreateHighligntedInline(text.Substring(pos, matchLength), highlightedTextBrush));
+            span.Inlines.Add(CreateHighlightedInline(text.Substring(pos, matchLength), highlightedTextBrush));
             // The search resumes after the whole match, so occurrences never overlap: "aaa" with
             // "aa" highlights only the first two characters.
             startPos = pos + matchLength;
@@ -159,5 +159,5 @@ public class GridFilterMatchedCell : GridTextCell
     
     private Inline CreateDefaultInline(string inlineText) => new Run(inlineText);
 
-    private Inline CreateHighligntedInline(string inlineText, Brush brush) => new Run(inlineText) { Background = brush };
+    private Inline CreateHighlightedInline(string inlineText, Brush brush) => new Run(inlineText) { Background = brush };
 }

@@ -14,11 +14,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
     private const char PropertyDelimiter = '.';
     private const string SelfPropertyName = ".";
     private readonly Dictionary<string, int> _typeAndPropertyNameToIndex = new Dictionary<string, int>();
-    private readonly ConcurrentDictionary<object, ItemDescriptor> _valueCash = new ConcurrentDictionary<object, ItemDescriptor>();
+    private readonly ConcurrentDictionary<object, ItemDescriptor> _valueCache = new ConcurrentDictionary<object, ItemDescriptor>();
     private readonly ConcurrentDictionary<Type, PropertyInfo[]> _typePropertyMap = new ConcurrentDictionary<Type, PropertyInfo[]>();
     private readonly Dictionary<string, Func<object, object>> _valueConverters;
     private readonly List<string> _valuablePropertyNames;
-    private readonly object _defaultValueForNotFoundedProperties = string.Empty;
+    private readonly object _defaultValueForNotFoundProperties = string.Empty;
 
     public DisplayedDataStorage(IEnumerable<Binding> valueBindings, IEnumerable<string> valuablePropertyNames) {
       Guard.ArgumentIsNotNull(valueBindings);
@@ -46,14 +46,14 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
       int sortValueIdx = GetOrCreateSortIndex(obj, propName);
       // -1 means the property is not in the valuable list; such columns sort on an empty string
       // instead of null.
-      return sortValueIdx >= 0 ? GetValueDescriptor(obj).SortValues[sortValueIdx] : _defaultValueForNotFoundedProperties;
+      return sortValueIdx >= 0 ? GetValueDescriptor(obj).SortValues[sortValueIdx] : _defaultValueForNotFoundProperties;
     }
 
     public void ItemChanged(object obj) {
       ItemDescriptor desc;
       // Dropping the descriptor makes the next read rebuild every value from the item's current
       // properties.
-      _valueCash.TryRemove(obj, out desc);
+      _valueCache.TryRemove(obj, out desc);
     }
 
     /// <summary>
@@ -78,11 +78,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
     private ItemDescriptor GetValueDescriptor(object obj) {
       // On a miss this runs AddOrUpdate under GetOrAdd, so a racing caller can refresh an existing
       // descriptor in place rather than add a second one.
-      return _valueCash.GetOrAdd(obj, AddOrUpdateValue);
+      return _valueCache.GetOrAdd(obj, AddOrUpdateValue);
     }
 
     private ItemDescriptor AddOrUpdateValue(object item) {
-      return _valueCash.AddOrUpdate(item, obj => new ItemDescriptor(obj, this), (obj, oldDesc) => {
+      return _valueCache.AddOrUpdate(item, obj => new ItemDescriptor(obj, this), (obj, oldDesc) => {
         oldDesc.Update();
         return oldDesc;
       });

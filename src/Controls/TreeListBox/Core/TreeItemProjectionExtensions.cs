@@ -143,15 +143,15 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core
             }
         }
 
-        public static void ReplicateExpandedState(this TreeItemProjection treeItemProjection, TreeItemProjection targeTreeItemProjection, CollapseMode collapseMode)
+        public static void ReplicateExpandedState(this TreeItemProjection treeItemProjection, TreeItemProjection targetTreeItemProjection, CollapseMode collapseMode)
         {
             Guard.ArgumentIsNotNull(treeItemProjection);
-            Guard.ArgumentIsNotNull(targeTreeItemProjection);
+            Guard.ArgumentIsNotNull(targetTreeItemProjection);
 
             // ToDictionary throws if one value appears twice in the source projection.
             var expandedState = treeItemProjection.ToEnumerableAtBreadthFirst<TreeItem>().ToDictionary(treeItem => treeItem.Value, treeItem => treeItem.IsExpanded, new IdentityEqualityComparer());
 
-            foreach (var treeItem in targeTreeItemProjection.ToEnumerableAtBreadthFirst<TreeItem>())
+            foreach (var treeItem in targetTreeItemProjection.ToEnumerableAtBreadthFirst<TreeItem>())
             {
                 if (expandedState.TryGetValue(treeItem.Value, out var isExpanded))
                 {

@@ -36,7 +36,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
             while (searchTextIndex > -1 && matchLength > 0)
             {
                 textBlock.Inlines.Add(CreateDefaultInline(displayText.Substring(currentTextIndex, searchTextIndex - currentTextIndex)));
-                textBlock.Inlines.Add(CreateHighligntedInline(displayText.Substring(searchTextIndex, matchLength), textBackgroundBrush));
+                textBlock.Inlines.Add(CreateHighlightedInline(displayText.Substring(searchTextIndex, matchLength), textBackgroundBrush));
 
                 // Searching continues after the match, so matches do not overlap; for "aaa" and
                 // "aa" only the first two characters are highlighted.
@@ -54,7 +54,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
             return new Run(inlineText);
         }
 
-        private static Inline CreateHighligntedInline(string inlineText, Brush brush)
+        private static Inline CreateHighlightedInline(string inlineText, Brush brush)
         {
             var inline = new Run(inlineText) {Background = brush };
             return inline;

@@ -26,7 +26,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
         /// <summary>
         /// At most two levels are checked, the text block and its parent.
         /// </summary>
-        private const int MaxpanetDepth = 2;
+        private const int MaxParentDepth = 2;
 
         public SearchTextHighlightManager(TreeListBox treeListBox)
         {
@@ -77,7 +77,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
         {
             // The text binding is copied onto the behavior's Text property once, so the behavior
             // can rebuild the inlines when the value changes.
-            if (!HasHighlightionBinding(textBlock))
+            if (!HasHighlightBinding(textBlock))
             {
                 var binding = GetControlTextPropertyBinding(textBlock);
                 if (binding == null)
@@ -96,7 +96,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
             }
         }
 
-        private bool HasHighlightionBinding(DependencyObject obj)
+        private bool HasHighlightBinding(DependencyObject obj)
         {
             return BindingOperations.GetBinding(obj, SearchTextHighlightBehavior.TextProperty) != null;
         }
@@ -109,7 +109,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
                 return binding;
             }
 
-            var gridTextCell = FindVisualParent<GridTextCell>(textBlock, MaxpanetDepth);
+            var gridTextCell = FindVisualParent<GridTextCell>(textBlock, MaxParentDepth);
             if (gridTextCell != null)
             {
                 // The binding is read from the cell's TextBlock.TextProperty, so it is found only
@@ -126,11 +126,11 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
         /// </summary>
         private List<T> FindAllVisualChildren<T>(DependencyObject depObj) where T : DependencyObject
         {
-            var foundedItems = new List<T>();
+            var foundItems = new List<T>();
 
             if (depObj == null)
             {
-                return foundedItems;
+                return foundItems;
             }
 
             for (var i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
@@ -138,18 +138,18 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
                 var child = VisualTreeHelper.GetChild(depObj, i);
                 if (child is T item)
                 {
-                    foundedItems.Add(item);
+                    foundItems.Add(item);
                 }
 
-                var foundedItem = FindAllVisualChildren<T>(child);
+                var childItems = FindAllVisualChildren<T>(child);
                 // The recursion returns a list even when nothing is found.
-                if (foundedItem != null && foundedItem.Any())
+                if (childItems != null && childItems.Any())
                 {
-                    foundedItems.AddRange(foundedItem);
+                    foundItems.AddRange(childItems);
                 }
             }
 
-            return foundedItems;
+            return foundItems;
         }
 
         private T FindVisualParent<T>(DependencyObject dependencyObject, int depth) where T : class

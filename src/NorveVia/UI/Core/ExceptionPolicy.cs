@@ -82,7 +82,7 @@ public static class ExceptionPolicy {
   private static readonly Lazy<BsodOnExceptionDesider> _bsodDecider = new(() => new BsodOnExceptionDesider());
   private static Boolean _isProcessingFatalException;
   private static Boolean _isDisabled;
-  private static Boolean _supressDumps;
+  private static Boolean _suppressDumps;
   private static Action<IntPtr> _customDumpHandler;
   /// <summary>
   /// Must be set before InitHandlers; most decision paths dereference it without a null check.
@@ -95,7 +95,7 @@ public static class ExceptionPolicy {
 
   public static void TurnDumpsOffInReleaseMode() {
     if (NativeConstants.IsReleaseMode) {
-      _supressDumps = true;
+      _suppressDumps = true;
     }
   }
 
@@ -349,7 +349,7 @@ public static class ExceptionPolicy {
       ExceptionsDiagnostics.TryWriteInfoForException(exception);
       AddExceptionToDumped(exception);
 
-      if (!_supressDumps) {
+      if (!_suppressDumps) {
         WriteFullDump();
       }
 
@@ -476,7 +476,7 @@ public static class ExceptionPolicy {
 
   private static void ProcessGuardException(Object o, GuardFailedEventArgs e) {
     Tracer.TraceError("Guard exception: " + e.Message + Environment.StackTrace);
-    if (!_supressDumps) {
+    if (!_suppressDumps) {
       WriteFullDump();
     }
 

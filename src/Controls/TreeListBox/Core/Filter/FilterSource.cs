@@ -51,7 +51,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
     {
       Guard.ArgumentIsNotNull( binding, nameof( binding ) );
 
-      return new BindingEvaluator( binding ).Evalute();
+      return new BindingEvaluator( binding ).Evaluate();
     }
 
     /// <summary>
@@ -130,7 +130,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
         BindingOperations.SetBinding( this, ValueProperty, binding );
       }
 
-      public object Evalute()
+      public object Evaluate()
       {
         var value = GetValue( ValueProperty );
 
@@ -146,7 +146,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
 
         if( value is BindingBase binding )
         {
-          value = new BindingEvaluator( binding ).Evalute();
+          value = new BindingEvaluator( binding ).Evaluate();
         }
 
         return value;
