@@ -3,9 +3,9 @@ using NorveVia.UI.Framework.UiKit.Windows;
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using WCUIE = System.Windows.Controls.Image;
 
 namespace NorveVia.Pure.RestoreTool.Visuals.Helpers.ImageSourceHelpers;
 
@@ -55,18 +55,18 @@ public class BitmapFrameSelectionBehavior : DependencyObject
 
     private static void SetIconSource(DependencyObject obj)
     {
-        if (obj is not WCUIE wpfImageControl)
+        if (obj is not Image wpfImageControl)
         {
             return;
         }
 
         // The value of [DesiredIconSizeProperty] in this case by default has nothing to do
-        // with the size of the [WCUIE.Height], [WCUIE.Width] or [WCUIE.Source] properties.
+        // with the size of the [Image.Height], [Image.Width] or [Image.Source] properties.
         // The [BitmapFrameSelectionBehavior] allows you to automatically compose a frame with the
         // desired size from an icon with multiple frames. For this, the frame with the desired
-        // size from the icon should be selected and assigned to the [WCUIE.Source] property.
+        // size from the icon should be selected and assigned to the [Image.Source] property.
         // It’s need to consider the application DPI by translating DP to DPI,
-        // since the [WCUIE.Source] property needs specific frame size in pixels.
+        // since the [Image.Source] property needs specific frame size in pixels.
         uint desiredIconSize = GetDesiredIconSize(wpfImageControl);
         // Zero means no size was requested, so the Source set elsewhere stays unchanged.
         if (desiredIconSize == 0)

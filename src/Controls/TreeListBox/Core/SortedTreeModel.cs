@@ -434,7 +434,7 @@ public class SortedTreeModel : BaseViewModel, ISortedTreeModel
             }
         }
 
-        // ObservableCollection's Add, Insert and Remove methods are not thread-safe in TWPF.
+        // ObservableCollection's Add, Insert and Remove methods are not thread-safe in WPF.
         // ListCollectionVIew/CollectionView tries to raise explicit PropertyChanged events when filled from non-UI thread.
         // Therefore an early async call is necessary before the call of ICollectionViewFactory.CreateFor
         // CreateFor itself is called from a non-UI thread when the tree is building on a background thread.

@@ -34,7 +34,6 @@ using NorveVia.UI.Framework.NativeMethods.Api.User32.Enums;
 using NorveVia.UI.Framework.SystemInfo;
 using NorveVia.Platform.NativeInterop;
 using Microsoft.Win32;
-using Mon = NorveVia.UI.Core.Localization.Resources.LocalizedResourcesProvider;
 
 namespace NorveVia.UI.Core;
 
@@ -130,7 +129,7 @@ public static class ExceptionPolicy {
                                     .GetFlattenExceptionList()
                                     .Where(e => e is not AggregateException)
                                     .Select(e => e.Message));
-    MessageBox.Show(Mon.GetResourceString(messageKey, messageScope) + Environment.NewLine + exceptionText, Mon.GetResourceString("ProductName"));
+    MessageBox.Show(LocalizedResourcesProvider.GetResourceString(messageKey, messageScope) + Environment.NewLine + exceptionText, LocalizedResourcesProvider.GetResourceString("ProductName"));
   }
 
   public static void ProcessExceptionOnStartApplication(this Exception exception, String messageToLog = null) {
