@@ -579,8 +579,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.AttachedBehaviors
 			// starts only once the window is inactive.
 			if (!window.IsActive || autoCloseType == AutoCloseType.MouseLeave)
 			{
-				Tracer.TraceInformation($"{sender}: autoclose in {GetCloseTimeout((UIElement) sender)}");
-				GetTimer((Window) sender)
+				Tracer.TraceInformation($"{sender}: autoclose in {GetCloseTimeout(window)}");
+				GetTimer(window)
 					.Optional()
 					.Do(timer => timer.Start());
 			}

@@ -59,9 +59,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AlertControl
             FooterContentMarginProperty = DependencyProperty.Register("FooterContentMargin", typeof(Thickness), typeof(AlertControl));
             // Success is the default, so an alert without an explicit AttentionType shows as a
             // success.
-            AttentionTypeProperty = DependencyProperty.Register("AttentionType", typeof(AttentionType), typeof(AlertControl), new PropertyMetadata((object)AttentionType.Success));
+            AttentionTypeProperty = DependencyProperty.Register("AttentionType", typeof(AttentionType), typeof(AlertControl), new PropertyMetadata(AttentionType.Success));
             InformationCommandProperty = DependencyProperty.Register("InformationCommand", typeof(ICommand), typeof(AlertControl), new PropertyMetadata((object)null));
-            FrameButtonTypeProperty = DependencyProperty.Register("FrameButtonType", typeof(WindowFrameButtonType), typeof(AlertControl), new PropertyMetadata((object)WindowFrameButtonType.Help));
+            FrameButtonTypeProperty = DependencyProperty.Register("FrameButtonType", typeof(WindowFrameButtonType), typeof(AlertControl), new PropertyMetadata(WindowFrameButtonType.Help));
             // Registered as attached properties, so they can be set on any element through
             // GetIcon/SetIcon and GetProductType/SetProductType, not only on an AlertControl.
             IconProperty = DependencyProperty.RegisterAttached("Icon", typeof(ImageSource), typeof(AlertControl));
@@ -73,12 +73,12 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.AlertControl
             AlertImageHeightProperty = DependencyProperty.Register("AlertImageHeight", typeof(double), typeof(AlertControl));
             LinkTextProperty = DependencyProperty.Register("LinkText", typeof(string), typeof(AlertControl));
             LinkCommandProperty = DependencyProperty.Register("LinkCommand", typeof(ICommand), typeof(AlertControl));
-            IsDetailsVisibleProperty = DependencyProperty.Register("IsDetailsVisible", typeof(bool), typeof(AlertControl), new PropertyMetadata((object)false));
+            IsDetailsVisibleProperty = DependencyProperty.Register("IsDetailsVisible", typeof(bool), typeof(AlertControl), new PropertyMetadata(false));
             DetailsGoBackCommandProperty = DependencyProperty.Register("DetailsGoBackCommand", typeof(ICommand), typeof(AlertControl), new PropertyMetadata((object)null));
             DetailsHeaderProperty = DependencyProperty.Register("DetailsHeader", typeof(string), typeof(AlertControl));
             DetailsDescriptionHeaderProperty = DependencyProperty.Register("DetailsDescriptionHeader", typeof(string), typeof(AlertControl));
             DetailsDescriptionProperty = DependencyProperty.Register("DetailsDescription", typeof(string), typeof(AlertControl));
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(AlertControl), new FrameworkPropertyMetadata((object)typeof(AlertControl)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(AlertControl), new FrameworkPropertyMetadata(typeof(AlertControl)));
         }
 
         /// <summary>

@@ -128,7 +128,7 @@ public class NumberToBytesStringConverter : ValueConverterMarkupExtension<Number
     private double PresentSizeInUnits(double size, NumberOfBytesConversionUnit conversionUnit)
     {
         // Example: 3,221,225,472 bytes in GigaByte is 3,221,225,472 / 1024^3 = 3.
-        return size / Math.Pow(DigitGroupSize, (double)_digitGroupPows[conversionUnit]);
+        return size / Math.Pow(DigitGroupSize, _digitGroupPows[conversionUnit]);
     }
 
     private void AppendNumber(ref string formattedSize,

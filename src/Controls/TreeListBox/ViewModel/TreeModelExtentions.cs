@@ -67,7 +67,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel {
         public static IEnumerable GetTerminalNodeObservableCollection(this ITreeModel treeModel) {
             // A node is terminal while GetChildren yields nothing. The predicate is re-run by the
             // projection, so the result follows changes to the flattened list.
-            return new CollectionWhereProjection<object>((ICollection)treeModel.Flatten<object>(),
+            return new CollectionWhereProjection<object>(treeModel.Flatten<object>(),
                 item => !treeModel.GetChildren(item).Cast<object>().Any());
         }
 

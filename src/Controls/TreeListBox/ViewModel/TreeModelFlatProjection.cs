@@ -254,13 +254,13 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel {
                     index=IndexOf(collection,eventArgs.NewStartingIndex);
                     // The aggregate starts at index and ends past the last inserted subtree, so
                     // subtracting index gives the number of rows added.
-                    deltaCount=((IEnumerable)eventArgs.NewItems).Cast<object>().Aggregate(index,(acc,t) => Insert(acc,(T)t,collection));
+                    deltaCount=eventArgs.NewItems.Cast<object>().Aggregate(index,(acc,t) => Insert(acc,(T)t,collection));
                     deltaCount-=index;
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
                     index=IndexOf(collection,eventArgs.OldStartingIndex);
-                    deltaCount=((IEnumerable)eventArgs.OldItems).Cast<T>().Aggregate(0,(acc,t) => acc-Remove(index,t));
+                    deltaCount=eventArgs.OldItems.Cast<T>().Aggregate(0,(acc,t) => acc-Remove(index,t));
                     break;
 
                 case NotifyCollectionChangedAction.Reset:

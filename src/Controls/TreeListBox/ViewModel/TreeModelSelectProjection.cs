@@ -26,7 +26,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel
             _treeModel = treeModel;
             _selector = selector;
             // Building the roots walks the whole source tree and calls the selector once per item.
-            Roots = Add((IEnumerable)treeModel.Roots);
+            Roots = Add(treeModel.Roots);
         }
 
         public IEnumerable Roots

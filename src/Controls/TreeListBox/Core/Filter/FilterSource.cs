@@ -93,7 +93,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
       return _bindingCache.GetOrAdd( item, itemKey =>
       {
         var binding = GetBindingTemplate( property );
-        return binding != null ? Clone( binding, itemKey ) : (BindingBase)null;
+        return binding != null ? Clone( binding, itemKey ) : null;
       } );
     }
 

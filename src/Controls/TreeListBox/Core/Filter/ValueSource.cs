@@ -44,7 +44,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core.Filter
 
       var value = EvaluteBindingValue(valueBinding);
 
-      return value == null ? (IEnumerable<string>)Enumerable.Empty<string>() : new[] { value.ToString() };
+      return value == null ? Enumerable.Empty<string>() : new[] { value.ToString() };
     }
 
     private BindingBase GetValueBindingForItem( object item ) => GetBindingForItem( item, ValueProperty );
