@@ -178,9 +178,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.AttachedBehaviors
 		/// <param name="e">Параметры события DependencyPropertyChangedEventArgs</param>
 		private static void CloseFlagChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var flag = (bool) e.NewValue;
-
-			if (flag)
+			if ((bool) e.NewValue)
 			{
 				Tracer.TraceInformation("CloseFlag changed to true -> Close Window");
 				CloseWindow(Window.GetWindow(d));

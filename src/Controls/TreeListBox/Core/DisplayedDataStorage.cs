@@ -50,10 +50,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
     }
 
     public void ItemChanged(object obj) {
-      ItemDescriptor desc;
       // Dropping the descriptor makes the next read rebuild every value from the item's current
       // properties.
-      _valueCache.TryRemove(obj, out desc);
+      _valueCache.TryRemove(obj, out _);
     }
 
     /// <summary>
@@ -134,10 +133,9 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
           return Enumerable.Empty<string>();
 
         IEnumerable<int> propertyIndexes = propertyNames.Select(GetSortValueIndexPropertyName);
-        var res = propertyIndexes.Where(i => i >= 0)
-                                 .Select(i => _allValuesAsStringOrNull[i])
-                                 .Where(v => v != null);
-        return res;
+        return propertyIndexes.Where(i => i >= 0)
+                              .Select(i => _allValuesAsStringOrNull[i])
+                              .Where(v => v != null);
       }
 
       public int GetSortValueIndexPropertyName(string propName) {

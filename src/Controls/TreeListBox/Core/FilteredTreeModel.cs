@@ -225,8 +225,6 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
             yield return new KeyValuePair<string, string>(name, value);
           }
         }
-
-        name = null;
       }
     }
 

@@ -56,8 +56,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Search
 
         private static Inline CreateHighlightedInline(string inlineText, Brush brush)
         {
-            var inline = new Run(inlineText) {Background = brush };
-            return inline;
+            return new Run(inlineText) {Background = brush };
         }
     }
 }

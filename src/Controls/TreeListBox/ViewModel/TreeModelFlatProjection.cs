@@ -87,7 +87,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel {
             SourceTreeModel=treeModel;
             // While the modifier is open, Insert writes to the buffer and Remove skips Items. The
             // buffer is flushed on dispose.
-            using(var modifier = _initializeItemsModifier = new ItemsModifier((BulkObservableCollection<T>)Items)) {
+            using(_initializeItemsModifier = new ItemsModifier((BulkObservableCollection<T>)Items)) {
                 Insert(0,SourceTreeModel.Roots,_root);
             }
 
@@ -276,7 +276,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.ViewModel {
                     // At flat index 0 the whole list is rebuilt with one reset notification
                     // instead of many removes and inserts.
                     if(index==0) {
-                        using(var modifier = _initializeItemsModifier = new ItemsModifier((BulkObservableCollection<T>)Items)) {
+                        using(_initializeItemsModifier = new ItemsModifier((BulkObservableCollection<T>)Items)) {
                             deltaCount=oldItems.Aggregate(0,(acc,t) => acc-Remove(index,t));
                             deltaCount+=collection.Cast<object>().Aggregate(index,(acc,t) => Insert(acc,(T)t,collection));
 

@@ -340,10 +340,9 @@ public static class ExceptionPolicy {
     var exceptionType                       = exception.GetType();
     var unwrappedException                  = exception.UnwrapExceptionIfNecessary();
     GenerateBsodEventIfNecessary(unwrappedException, stackTrace);
-    var isKnownExceptionTypeOnFirstException = false;
     // The exception is recorded as dumped even when dumps are suppressed, so that rethrows are not
     // processed again.
-    if (ShouldWriteDumpOnFirstChanceException(unwrappedException, stackTrace, out isKnownExceptionTypeOnFirstException)) {
+    if (ShouldWriteDumpOnFirstChanceException(unwrappedException, stackTrace, out var isKnownExceptionTypeOnFirstException)) {
       Tracer.TraceWarning($"Writing dump on first chance exception: {exceptionType}");
       ExceptionsDiagnostics.TryWriteInfoForException(exception);
       AddExceptionToDumped(exception);

@@ -9,8 +9,8 @@ namespace NorveVia.UI.Framework.UiKit.B2C.Converters
     {
         public DummyForLoading()
         {
-            // Constructing this converter makes its assembly load; the local itself is never read.
-            var lm = new TagsToPromoStringConverter();
+            // Constructing this converter makes its assembly load.
+            new TagsToPromoStringConverter();
         }
     }
 }
