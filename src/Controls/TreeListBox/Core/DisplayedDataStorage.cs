@@ -34,8 +34,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
     }
 
     public IEnumerable<string> GetFilterValues(object obj, ICollection<string> interestingPropertyNames) {
-      var itemVal = GetValueDescriptor(obj);
-      return itemVal.GetFilterValuesBy(interestingPropertyNames);
+      var descriptor = GetValueDescriptor(obj);
+      return descriptor.GetFilterValuesBy(interestingPropertyNames);
     }
 
     public object GetValue(object obj, string propName) {
@@ -149,7 +149,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
         return item == null
                  ? Enumerable.Empty<object>()
                  : _storage._valuablePropertyNames
-                          .Select(pName => GetRealValues(GetValue(item, pName), pName));
+                          .Select(pName => GetRealValue(GetValue(item, pName), pName));
       }
 
       private PropertyInfo[] GetPropertyInfo(object item) {
@@ -188,7 +188,7 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
         return valueObject;
       }
 
-      private object GetRealValues(object value, string propName) {
+      private object GetRealValue(object value, string propName) {
         Func<object, object> converter;
         if (_storage._valueConverters.TryGetValue(propName, out converter)) {
           object newValue = converter.Invoke(value);

@@ -197,8 +197,8 @@ namespace NorveVia.Pure.RestoreTool.Visuals.Controls.TreeListBox.Core {
         return true;
 
       // Displayed values are tried first; filter sources are only queried when none of them match.
-      var itemVal = _displayedDataStorage.GetFilterValues(item, FilterOptions.PropertyNames);
-      bool anyMatches = itemVal.Any(ContentPredicate);
+      var filterValues = _displayedDataStorage.GetFilterValues(item, FilterOptions.PropertyNames);
+      bool anyMatches = filterValues.Any(ContentPredicate);
       if (anyMatches)
         return true;
 
